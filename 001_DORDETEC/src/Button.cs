@@ -1,0 +1,18 @@
+using UnityEngine;
+
+public class Button : UIControl {
+    public Sprite Normal;
+
+    public override Vector2 GetDesiredSize() {
+        // With no sprite, the size is zero.
+        return Normal != null ? (Vector2)Normal.DesiredSize : Vector2.zero;
+    }
+
+    public override void Draw(Rect btnRect) {
+        if (Normal != null) {
+            DrawSprite(btnRect, Normal);
+        }
+
+        base.Draw(btnRect);
+    }
+}
