@@ -103,7 +103,7 @@ public class AnimalSelectListMenu : ContentMenu
 	public override void Deactivate()
 	{
 		// The hero is shown again only when leaving through back navigation.
-		if (Manager.LastNavigationDirection == NavigationDirection.Back)
+		if (Manager.LastNavigationDirection == NavigationDirection.Backward)
 		{
 			Game.Hero.gameObject.SetActive(true);
 		}
@@ -158,7 +158,7 @@ public class AnimalSelectListMenu : ContentMenu
 		GetWindowRect(out menuRect, out menuClientRect);
 
 		var animals = Animals;
-		var rect = UIUtility.Anchor(menuRect, CardSize, UIScale.UniformOrNone, new Vector2(0.5f, 0.5f));
+		var rect = UIUtility.UIUtility.Anchor(menuRect, CardSize, UIScale.UniformOrNone, new Vector2(0.5f, 0.5f));
 		var firstCardRect = rect.MinMaxNormalised(0f, 0f, 1f / VisibleCards, 1f);
 		var maxScroll = animals.Length - VisibleCards;
 
@@ -248,7 +248,7 @@ public class AnimalSelectListMenu : ContentMenu
 
 				if (!animal.Unlocked && PadlockImage != null)
 				{
-					GUI.DrawTexture(UIUtility.Anchor(
+					GUI.DrawTexture(UIUtility.UIUtility.Anchor(
 							RectEx.MinMaxNormalised(cardRect, 0.4f, -0.1f, 1f, 0.5f),
 							UnityHelper.Size(PadlockImage),
 							UIScale.UniformOrNone,

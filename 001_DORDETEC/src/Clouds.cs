@@ -12,7 +12,7 @@ public class Clouds : Menu
 
         var rect = new Rect(0, 0, ScreenExt.width * 0.5f, ScreenExt.height * 0.2f);
 
-        var cameraPos = Camera.main.transform.position;
+        var cameraPos = UnityEngine.Camera.main.transform.position;
 
         // The large constant keeps the dividend positive so % gives a value in [0,1); x then lies
         // in [-1,0) and tiles seamlessly.

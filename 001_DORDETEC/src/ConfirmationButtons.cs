@@ -67,7 +67,7 @@ public class ConfirmationButtons : ContentMenu, IDialog
                     using (var lblGroup = bottomGroup.WidthSlice(descSize.x, false).Anchor(descSize))
                     {
                         using(var anim = WithAnimation(lblGroup, ButtonAnimation))
-                            while(anim.IsVisible)
+                            if(anim.IsVisible)
                             {
                                 DescriptionText.Draw(lblGroup, Description);
                             }

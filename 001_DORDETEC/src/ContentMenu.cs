@@ -164,10 +164,8 @@ public class ContentMenu : Menu
                            float selected = 0.0f)
     {
         var pressed = false;
-        // The loop body may run more than once while the animation is visible; pressed keeps the
-        // result of the last draw.
         using (var bx = WithAnimation(rect, anim, toff))
-            while (bx.IsVisible)
+            if (bx.IsVisible)
             {
                 pressed = UIResources.DrawButton(rect, icon, label, iconPadding, enabled, selected);
             }

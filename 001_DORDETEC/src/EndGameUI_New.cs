@@ -200,7 +200,7 @@ public class EndGameUI_New : ContentMenu
                 var infoRect = RectEx.MinMaxNormalised(upgradeButton, 0.5f, 0.0f, 0.90f, 0.3f)
                                      .Anchor(InfoIcon.Size(), UIScale.Uniform, new Vector2(0.90f,0.0f));
                 using(var anim = WithAnimation(infoRect, ButtonAnimation, 0.15f))
-                    while(anim.IsVisible)
+                    if(anim.IsVisible)
                     {
                         var t = Time.time % 2;
                         infoRect = infoRect.ScaleAroundAnchor(1.0f + 0.3f * Mathf.Sin(t * 3.14f * 7 ) * Mathf.Pow(0.01f, t * t));
@@ -222,7 +222,7 @@ public class EndGameUI_New : ContentMenu
             using (var group = new UIUtility.Group(windowRect))
             using (var rotate = new UIUtility.GUIRotate(group.Bounds.Lerp(0.4f, 0.5f), (1.0f - lerp) * 4.0f * Mathf.Sin(lerp * 3.14f * 6)))
             using (var anim = WithAnimation(group, ContentAnimation))
-                while(anim.IsVisible)
+                if(anim.IsVisible)
                 {
                     UIResources.WindowFrame.Draw(group);
 

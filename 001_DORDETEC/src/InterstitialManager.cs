@@ -35,7 +35,7 @@ public class InterstitialManager : MonoBehaviour
 
 	void Ads_InterstitialLoadStateChanged (DORDETEC.LoadStates loadState)
 	{
-		if (loadState == DORDETEC.LoadStates.Failed)
+		if (loadState == DORDETEC.LoadStates.NotLoaded)
 		{
 			// A failed load retries after LoadRetryCooldown seconds, with no cap on retries.
 			Invoke("Load", LoadRetryCooldown);

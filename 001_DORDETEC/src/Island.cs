@@ -287,7 +287,7 @@ public class Island : MonoBehaviour {
 			for( int i = 0; i < Pathing.Length; i++ ) {
 				var node = Pathing[i];
 				if( node.Next == null ) { continue; }
-				Gizmos.color = (node.Transition == default(PathingTransition) ? Color.green : Color.red );
+				Gizmos.color = (node.Transition == default(PathingNode.Transitions) ? Color.green : Color.red );
 				Gizmos.matrix = Matrix4x4.identity;
 				Gizmos.DrawLine( node.Position + mod, node.Next.Position + mod );
 			}

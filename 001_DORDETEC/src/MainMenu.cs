@@ -102,7 +102,7 @@ public class MainMenu : ContentMenu
                 // The measured size is replaced with a fixed 1024x512, so the title scales the
                 // same way whatever the image size.
                 titleSize = new Vector2(1024, 512);
-                var titleRect = UIUtility.Anchor(b, titleSize, UIScale.UniformOrNone, new Vector2(0.5f, 0.5f), new Vector2(0.45f, 0.53f));
+                var titleRect = UIUtility.UIUtility.Anchor(b, titleSize, UIScale.UniformOrNone, new Vector2(0.5f, 0.5f), new Vector2(0.45f, 0.53f));
                 if (isFirst)
                 {
                     // For the first second the title squashes and stretches. The wobble fades out

@@ -159,7 +159,7 @@ public class Menu : MonoBehaviour
     }
     public Rect GetAnchoredBounds(Vector2 anchor, Vector2 controlAnchor, Vector2 size, UIScale.Function fn)
     {
-        return UIUtility.Anchor(ScreenExt.Bounds.MinMaxNormalised(0, 0, 1, 1), size, fn, anchor, controlAnchor);
+        return UIUtility.UIUtility.Anchor(ScreenExt.Bounds.MinMaxNormalised(0, 0, 1, 1), size, fn, anchor, controlAnchor);
     }
     protected Vector2 SizeToAnchor(Vector2 size)
     {
@@ -195,12 +195,12 @@ public class Menu : MonoBehaviour
         }
         return clicked;
     }
-    protected BoundAnimationResults WithAnimation(Rect rect, StackedAnimation anim, float toff)
+    protected BoundAnimationResults WithAnimation(Rect rect, StackedAnimation anim = null, float offset = 0)
     {
         if (anim == null)
             return new BoundAnimationResults(rect);
         // Negative time during the lead-in is clamped to 0 so animations hold their first frame.
-        return new BoundAnimationResults(rect, anim.Animate(rect, Mathf.Max(0, AnimationTime), toff));
+        return new BoundAnimationResults(rect, anim.Animate(rect, Mathf.Max(0, AnimationTime), offset));
     }
     public virtual bool OverrideBack() { return false; }
     /// <summary>

@@ -130,7 +130,7 @@ public class ShopMenu : ContentMenu
 				var name = button.ShortName;
 
 				if (DrawButton(UIResources.GetButtonRect(rect, i, totalCount), i * 0.15f, button.Icon, name, ButtonAnimation,
-					iconPadding: 16, forcedFramesize: true))
+					iconPadding: 16))
 				{
 					scroller.SetTarget(i);
 				}
@@ -143,7 +143,7 @@ public class ShopMenu : ContentMenu
 				var width = UIResources.GetButtonRect(rect, 0, 1).width;
 				var sectionRect = Rect.MinMaxRect(rect.xMax - width, rect.yMin, rect.xMax, rect.yMax);
 				var r = UIResources.GetButtonRect(sectionRect, 0, 1);
-				if (DrawButton(r, 0.4f, RestoreIcon, "Restore", ButtonAnimation, iconPadding: 16, forcedFramesize: true))
+				if (DrawButton(r, 0.4f, RestoreIcon, "Restore", ButtonAnimation, iconPadding: 16))
 				{
 					Shopping.RestorePurchases();
 				}
@@ -221,7 +221,7 @@ public class ShopMenu : ContentMenu
 						if (purchasable.IsOwnedOrInOwnedBundle)
 						{
 							UIResources.FramedButton(priceGroup.VCenter(AmountFont.LineHeight), null, "OWNED", AmountFont,
-								scalar: false);
+								enabled: false);
 						}
 						else if (purchasable.Product != null)
 						{
@@ -275,7 +275,7 @@ public class ShopMenu : ContentMenu
 							GUI.DrawTexture(loadRect, CrabSpinner);
 						}
 					}
-					else if (DORDETEC.Shopping.LoadState == DORDETEC.LoadStates.Uninitialized)
+					else if (DORDETEC.Shopping.LoadState == DORDETEC.LoadStates.NotLoaded)
 					{
 						NormalFont.Draw(leftBottomGroup, "Can't connect to store");
 					}

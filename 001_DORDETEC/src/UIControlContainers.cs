@@ -27,6 +27,6 @@ public class ButtonFramed : ControlContainer {
         }
 
         // With enableInput false, the button is drawn but never reports a click.
-        return enableInput && IsClicked(rect);
+        return enableInput && UIControl.IsClicked(rect);
     }
 }

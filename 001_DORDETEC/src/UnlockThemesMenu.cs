@@ -191,11 +191,11 @@ public class UnlockThemesMenu : ContentMenu
 					}
 				}
 
-				if (Camera.current != null)
+				if (UnityEngine.Camera.current != null)
 				{
 
 					var point = ScreenExt.Current.GUIToScreen(buttonRect.center);
-					var cameraSpace = Camera.current.ScreenToWorldPoint(new Vector3(point.x, point.y, 5)) + new Vector3(0f, -0.1f, 0);
+					var cameraSpace = UnityEngine.Camera.current.ScreenToWorldPoint(new Vector3(point.x, point.y, 5)) + new Vector3(0f, -0.1f, 0);
 
 					var changePreview = theme == nextTheme || theme == previewTheme;
 					// Selected or previewing themes lift, grow and, for a final choice, turn a

@@ -4,23 +4,6 @@ using SimpleJson;
 
 namespace DORDETEC
 {
-    /// <summary>
-    /// Gender reported to advertising SDKs in order to serve more relevant ads.
-    /// </summary>
-    public enum Genders
-    {
-        Unknown,
-        Male,
-        Female
-    }
-
-    public enum LoadStates
-    {
-        NotLoaded,
-        Loading,
-        Loaded
-    }
-
     public static class Ads
     {
         /// <summary>

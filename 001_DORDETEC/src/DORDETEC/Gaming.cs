@@ -300,7 +300,7 @@ namespace DORDETEC
                     achievementsJson.Add(new JsonObject
                     {
                         { "platformId", platformId },
-                        { "achievementType", config.TargetValue <= 1 ? (int)AchievementTypes.Regular : (int)AchievementTypes.Incremental },
+                        { "achievementType", config.TargetValue <= 1 ? (int)AchievementTypes.Standard : (int)AchievementTypes.Incremental },
                         { "name", platformId },
                         { "description", "This is the fake description for achievement " + platformId + "." },
                         { "state", currentValue < config.TargetValue ? (int)AchievementStates.Revealed : (int)AchievementStates.Unlocked },
@@ -432,7 +432,7 @@ namespace DORDETEC
                         {
                             { "platformId", GetPlatformId(config) },
                             { "name", config.LeaderboardId },
-                            { "order", (int)LeaderboardOrders.HighestBest },
+                            { "order", (int)LeaderboardOrders.LargerIsBetter },
                             {
                                 "standings",
                                 new JsonArray
@@ -440,7 +440,7 @@ namespace DORDETEC
                                     new JsonObject
                                     {
                                         { "timeScope", (int)LeaderboardTimeScopes.AllTime },
-                                        { "playerScope", (int)LeaderboardPlayerScopes.Global },
+                                        { "playerScope", (int)LeaderboardPlayerScopes.Public },
                                         { "rank", rank },
                                         { "score", score },
                                         { "scoreTag", scoreTag },

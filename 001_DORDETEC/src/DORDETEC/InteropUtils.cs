@@ -13,7 +13,7 @@ public static class InteropUtils {
 	/// The value is first converted to the enum's underlying type, because unboxing a boxed long
 	/// straight to an int-based enum throws.
 	/// </summary>
-	public static EnumTy ToEnum<EnumTy> (object obj) { return (EnumTy)Convert.ChangeType(obj, Enum.GetUnderlyingType(typeof(EnumTy))); }
+	public static EnumTy ToEnum<EnumTy> (this object obj) { return (EnumTy)Convert.ChangeType(obj, Enum.GetUnderlyingType(typeof(EnumTy))); }
 
 	public static string ToJson (object obj) { return SimpleJson.SimpleJson.SerializeObject(obj); }
 	/// <summary>

@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DORDETEC;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("HostTest+Orderer", "Tests")]
+
+/// <summary>
+/// Every test starts from a cleared scene and cleared PlayerPrefs. The SDK's static classes read their
+/// resources once per process, so these are registered before any test runs.
+/// </summary>
+public abstract class HostTest
+{
+	/// <summary>
+	/// The collection of tests that leave SDK state no other test may see (Shopping loads only once per
+	/// process): it runs after every other collection.
+	/// </summary>
+	public const string RunsLast = "RunsLast";
+
+	static HostTest()
+	{
+		var prefs = Path.Combine(Path.GetTempPath(), "dordetec-tests-" + Environment.ProcessId + ".txt");
+		Environment.SetEnvironmentVariable("DORDETEC_PREFS", prefs);
+		AppDomain.CurrentDomain.ProcessExit += (sender, e) => File.Delete(prefs);
+
+		var gaming = new GameObject("GamingConfig").AddComponent<GamingConfig>();
+		gaming.Achievements = new[]
+		{
+			new GamingConfig.Achievement { AchievementId = "FirstSteps", TargetValue = 1 },
+			new GamingConfig.Achievement { AchievementId = "Collector", TargetValue = 10 },
+		};
+		gaming.Leaderboards = new[] { new GamingConfig.Leaderboard { LeaderboardId = "Main" } };
+		Host.RegisterResource("DORDETEC/GamingConfig", gaming);
+
+		// Shopping reads its config once, whichever test touches it first, so the test products are there
+		// for the whole process. Their ids match none of the game's own products.
+		var shopping = new GameObject("ShoppingConfig").AddComponent<ShoppingConfig>();
+		shopping.Products = new[]
+		{
+			new ShoppingConfig.Product { ProductId = "test.coins", IsConsumable = true },
+			new ShoppingConfig.Product { ProductId = "test.noads" },
+		};
+		Host.RegisterResource("DORDETEC/ShoppingConfig", shopping);
+	}
+
+	protected HostTest()
+	{
+		Host.Reset();
+	}
+
+	public class Orderer : ITestCollectionOrderer
+	{
+		public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+		{
+			return testCollections.OrderBy(c => c.DisplayName == RunsLast);
+		}
+	}
+}
