@@ -7,7 +7,7 @@ namespace DORDETEC {
 [AddComponentMenu("")]
 public class Loop : Singleton<Loop> {
 	private static List<Action> nextTick = new List<Action>();
-	private static bool tickInvoked = false;
+	private bool tickInvoked = false;
 	protected void Start () {
 	}
 	
@@ -16,8 +16,8 @@ public class Loop : Singleton<Loop> {
 		nextTick.Add(action);
 		// Only one Tick is scheduled at a time; actions added while Tick drains still run in the
 		// same loop.
-		if (!tickInvoked) {
-			tickInvoked = true;
+		if (!Instance.tickInvoked) {
+			Instance.tickInvoked = true;
 			Instance.Invoke("Tick", 0);
 		}
 	}

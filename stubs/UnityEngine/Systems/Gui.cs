@@ -190,7 +190,7 @@ namespace UnityEngine
 				xMax = Math.Max(xMax, p.x);
 				yMax = Math.Max(yMax, p.y);
 			}
-			Host.Drawn.Add(new Host.DrawCall { Rect = Rect.MinMaxRect(xMin, yMin, xMax, yMax), Text = text, Texture = image != null ? image.name : null, Alpha = alpha });
+			Host.Drawn.Add(new Host.DrawCall { Rect = Rect.MinMaxRect(xMin, yMin, xMax, yMax), Text = string.IsNullOrEmpty(text) ? null : text, Texture = image != null ? image.name : null, Alpha = alpha });
 		}
 
 		internal static void ResetPass()
@@ -228,8 +228,8 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// As the engine does, the pivot (plus the open groups) is taken before GUI.matrix: the scale
-		/// multiplies in after the current matrix.
+		/// As the engine does, the scale applies after the current GUI.matrix, so the pivot (plus the
+		/// open groups) is a screen point.
 		/// </summary>
 		public static void ScaleAroundPivot(Vector2 scale, Vector2 pivotPoint)
 		{

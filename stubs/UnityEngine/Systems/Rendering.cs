@@ -368,7 +368,7 @@ namespace UnityEngine
 	{
 		static readonly string[] defaultNames = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
 		internal static string[] levels = defaultNames;
-		static int level;
+		internal static int level;
 
 		public static string[] names => (string[])levels.Clone();
 		public static int GetQualityLevel() => level;
@@ -397,7 +397,7 @@ namespace UnityEngine
 		public static void SetQualityLevels(int defaultLevel, params string[] names)
 		{
 			QualitySettings.levels = names;
-			QualitySettings.SetQualityLevel(PlayerPrefs.GetInt("UnityGraphicsQuality", defaultLevel));
+			QualitySettings.level = Mathf.Clamp(PlayerPrefs.GetInt("UnityGraphicsQuality", defaultLevel), 0, names.Length - 1);
 		}
 	}
 }
