@@ -7,12 +7,19 @@ using Xunit;
 
 public class SdkTests : HostTest
 {
+	/// <summary>
+	/// Each fake gaming call answers after a tick and Gaming.FakeDelay.
+	/// </summary>
+	private static void WaitForGaming()
+	{
+		Host.Run(Gaming.FakeDelay + 0.1f);
+	}
+
 	[Fact]
 	public void GamingLoginAchievementsLeaderboardLogout()
 	{
-		Gaming.FakeDelay = 0;
 		Gaming.Login(true);
-		Host.RunFrame();
+		WaitForGaming();
 		Assert.Equal(LoadStates.Loaded, Gaming.LoadState);
 		Assert.Equal("Fake Player", Gaming.LocalPlayer.DisplayName);
 		var firstSteps = Gaming.GetAchievement("FirstSteps");
@@ -22,13 +29,13 @@ public class SdkTests : HostTest
 
 		Gaming.UnlockAchievement(firstSteps);
 		Gaming.IncrementAchievement(collector, 3);
-		Host.RunFrame();
+		WaitForGaming();
 		Gaming.SetAchievement(collector, 2);
 		Gaming.PostScore(main, 1234, "run");
-		Host.RunFrame();
+		WaitForGaming();
 		Gaming.UpdateAchievements();
 		Gaming.UpdateLeaderboards();
-		Host.RunFrame();
+		WaitForGaming();
 		Assert.Equal(AchievementStates.Unlocked, firstSteps.State);
 		Assert.Equal(AchievementStates.Revealed, collector.State);
 		Assert.Equal(3, collector.CurrentValue);
@@ -40,7 +47,7 @@ public class SdkTests : HostTest
 		var states = new List<LoadStates>();
 		Gaming.LoadStateChanged += states.Add;
 		Gaming.Login(false);
-		Host.RunFrame();
+		WaitForGaming();
 		Gaming.LoadStateChanged -= states.Add;
 		Assert.Equal(new[] { LoadStates.Loading, LoadStates.NotLoaded }, states);
 	}

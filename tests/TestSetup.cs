@@ -28,14 +28,7 @@ public abstract class HostTest
 		Environment.SetEnvironmentVariable("DORDETEC_PREFS", prefs);
 		AppDomain.CurrentDomain.ProcessExit += (sender, e) => File.Delete(prefs);
 
-		var gaming = new GameObject("GamingConfig").AddComponent<GamingConfig>();
-		gaming.Achievements = new[]
-		{
-			new GamingConfig.Achievement { AchievementId = "FirstSteps", TargetValue = 1 },
-			new GamingConfig.Achievement { AchievementId = "Collector", TargetValue = 10 },
-		};
-		gaming.Leaderboards = new[] { new GamingConfig.Leaderboard { LeaderboardId = "Main" } };
-		Host.RegisterResource("DORDETEC/GamingConfig", gaming);
+		Scene.RegisterResources();
 
 		// Shopping reads its config once, whichever test touches it first, so the test products are there
 		// for the whole process. Their ids match none of the game's own products.

@@ -58,6 +58,14 @@ public class Scene
 		Host.RegisterResource("DORDETEC/GamingConfig", config);
 	}
 
+	/// <summary>
+	/// The rect of the last text the last frame drew equal to text (case aside), or null.
+	/// </summary>
+	public static Rect? Find(string text)
+	{
+		return Host.Drawn.LastOrDefault(d => string.Equals(d.Text, text, StringComparison.OrdinalIgnoreCase))?.Rect;
+	}
+
 	public static Scene Build()
 	{
 		var scene = new Scene();
@@ -67,8 +75,7 @@ public class Scene
 
 	void Create()
 	{
-		QualitySettings.names = new[] { "LowNoAA", "LowMSAAx4", "HighNoAA", "HighMSAAx4" };
-		QualitySettings.SetQualityLevel(PlayerPrefs.GetInt("UnityGraphicsQuality", 3));
+		Host.SetQualityLevels(3, "LowNoAA", "LowMSAAx4", "HighNoAA", "HighMSAAx4");
 		level = new GameObject("Level");
 		level.SetActive(false);
 		prefabs = new GameObject("Prefabs");
@@ -77,7 +84,6 @@ public class Scene
 
 		// Cameras: the engine camera is moved to the BaseCamera of the current menu.
 		var cameraObject = Add("Main Camera", root, 0, 3, -10);
-		cameraObject.tag = "MainCamera";
 		var camera = cameraObject.AddComponent<Camera>();
 		cameraObject.AddComponent<AudioListener>();
 		var windArea = Add<BoxCollider>("WindArea", cameraObject.transform, 0, -2, 12);
@@ -93,6 +99,20 @@ public class Scene
 		waterVisual.Water = water;
 		var quality = Add<QualityManager>("QualityManager", root);
 		water.QualityManager = quality;
+		var ripple = Prefab<Ripple>("Ripple");
+		ripple.Ripple1 = Model(ripple.transform, "Ripple1").transform;
+		ripple.Ripple2 = Model(ripple.transform, "Ripple2").transform;
+		ripple.Splash1 = Model(ripple.transform, "Splash1").transform;
+		ripple.Splash2 = Model(ripple.transform, "Splash2").transform;
+		water.RipplePrefab = ripple.transform;
+		var skip = Prefab<DestroyAfter>("Skip");
+		skip.Recycle = true;
+		skip.Duration = 1;
+		Model(skip.transform, "SkipSplash").gameObject.AddComponent<Splash>();
+		Model(skip.transform, "SkipSpray").gameObject.AddComponent<Splash>().xsTimeOffsets = -0.3f;
+		water.SkipPrefab = skip.transform;
+		water.WakePrefab = Prefab<Wake>("Wake");
+		water.WakePrefab.Ripple = Model(water.WakePrefab.transform, "WakeRipple").transform;
 		var winds = new GameObject[2];
 		for (int i = 0; i < winds.Length; i++)
 		{
@@ -193,7 +213,7 @@ public class Scene
 		composer.StartX = 40;
 		composer.StartY = 1;
 		composer.ChefPrefab = chef;
-		composer.CampfirePrefab = Obstacle("Campfire", Obstacle.ObstacleLayers.Front, 1, 0).gameObject.AddComponent<Campfire>().GetComponent<Obstacle>();
+		composer.CampfirePrefab = Decor("Campfire", Obstacle.ObstacleLayers.Front, 1, 0).gameObject.AddComponent<Campfire>().GetComponent<Obstacle>();
 		game.Composer = composer;
 		var island = IslandObject("Island", prefabs.transform);
 		island.gameObject.SetActive(false);
@@ -220,8 +240,8 @@ public class Scene
 		var fruitLine = FruitLine("FruitLine", fruits, 5, 1, 0.5f);
 		var fruitArc = FruitLine("FruitArc", fruits, 4, 2, 1.5f);
 		var skipFruit = FruitLine("SkipFruit", fruits, 1, 1, 0);
-		var decorations = new[] { Obstacle("Flower", Obstacle.ObstacleLayers.Front, 0.5f, 25), Obstacle("Bush", Obstacle.ObstacleLayers.Front, 1, 15),
-			Obstacle("Rock", Obstacle.ObstacleLayers.Front, 1, 0) };
+		var decorations = new[] { Decor("Flower", Obstacle.ObstacleLayers.Front, 0.5f, 25), Decor("Bush", Obstacle.ObstacleLayers.Front, 1, 15),
+			Decor("Rock", Obstacle.ObstacleLayers.Front, 1, 0) };
 		var hive = Hive();
 		var cagePrefab = Cage(visuals, fruits);
 		var pickups = new[] { Pickup<BubblePickup>("BubblePickup"), Pickup<Magnet>("Magnet"), Pickup<MegaBoost>("MegaBoost"), Pickup<ScoreMultiplier>("ScoreMultiplier") };
@@ -433,7 +453,7 @@ public class Scene
 		themes.WindowFrameStyle = Style("WindowFrame");
 
 		// Blank art and sound, then the wake-up of the whole level.
-		foreach (var behaviour in level.GetComponentsInChildren<MonoBehaviour>(true).Concat(prefabs.GetComponentsInChildren<MonoBehaviour>(true)).ToArray())
+		foreach (var behaviour in level.transform.GetComponentsInChildren<MonoBehaviour>(true).Concat(prefabs.transform.GetComponentsInChildren<MonoBehaviour>(true)).ToArray())
 		{
 			Fill(behaviour, behaviour, "");
 		}
@@ -521,7 +541,7 @@ public class Scene
 		return line;
 	}
 
-	Obstacle Obstacle(string name, Obstacle.ObstacleLayers layer, float margin, float wobble)
+	Obstacle Decor(string name, Obstacle.ObstacleLayers layer, float margin, float wobble)
 	{
 		var obstacle = Prefab<Obstacle>(name);
 		obstacle.Layer = layer;
@@ -537,7 +557,7 @@ public class Scene
 	/// </summary>
 	T Dangerous<T>(string name, float margin, float y, float radius) where T : Component
 	{
-		var obstacle = Obstacle(name, global::Obstacle.ObstacleLayers.Main, margin, 15);
+		var obstacle = Decor(name, global::Obstacle.ObstacleLayers.Main, margin, 15);
 		var trigger = obstacle.gameObject.AddComponent<SphereCollider>();
 		trigger.center = new Vector3(0, y, 0);
 		trigger.radius = radius;
@@ -603,15 +623,15 @@ public class Scene
 		return cage.GetComponent<Obstacle>();
 	}
 
-	GameObject Pickup<T>(string name) where T : Component
+	Obstacle Pickup<T>(string name) where T : Component
 	{
-		var pickup = Obstacle(name, global::Obstacle.ObstacleLayers.Front, 1.5f, 0);
+		var pickup = Decor(name, global::Obstacle.ObstacleLayers.Front, 1.5f, 0);
 		pickup.PlaceUpwards = true;
 		var trigger = pickup.gameObject.AddComponent<SphereCollider>();
 		trigger.center = new Vector3(0, 1, 0);
 		trigger.radius = 0.5f;
 		pickup.gameObject.AddComponent<T>();
-		return pickup.gameObject;
+		return pickup;
 	}
 
 	Transform Objective()

@@ -1,0 +1,153 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The start's jobs, played through the scene as a player does: click what the screen shows.
+/// </summary>
+public class StartTests : HostTest
+{
+	Scene scene;
+
+	/// <summary>
+	/// The scene at its main menu; a first run plays the tutorial instead of a round, so it is marked played.
+	/// </summary>
+	void Start(bool tutorialPlayed = true)
+	{
+		if (tutorialPlayed)
+		{
+			PlayerPrefs.SetInt("TutorialState", 0);
+		}
+		scene = Scene.Build();
+		Host.Run(3);
+	}
+
+	static bool Shows(string text) => Scene.Find(text) != null;
+
+	static void Click(string text)
+	{
+		var rect = Scene.Find(text) ?? Host.Drawn.Last(d => d.Texture == text).Rect;
+		Host.Click(rect.center.x, rect.center.y);
+	}
+
+	static void Key(KeyCode key)
+	{
+		Host.KeyDown(key);
+		Host.RunFrame();
+	}
+
+	static int Distance() => Host.Drawn.Select(d => d.Text).Where(t => t != null && t.EndsWith("m")).Select(t => int.Parse(t.TrimEnd('m'))).Single();
+
+	float HeroX => scene.Game.Hero.transform.position.x;
+
+	[Fact]
+	public void MainMenuAppearsAfterTheIntro()
+	{
+		scene = Scene.Build();
+		Host.Run(1);
+		Assert.False(Shows("play"));
+		Host.Run(2);
+		Assert.All(new[] { "play", "options", "trophies", "scores", "animals", "worlds", "shop", "0" }, t => Assert.True(Shows(t), t));
+		Assert.Contains(Host.Drawn, d => d.Texture == "Title.Sprite.Texture");
+	}
+
+	[Fact]
+	public void MenusOpenAndEscapeOrHomeGoesBack()
+	{
+		Start();
+		foreach (var (button, shown, home) in new[] { ("options", "quality", false), ("animals", "SELECTED", true), ("worlds", "Paradise", false), ("shop", "FRUIT BASKET", true) })
+		{
+			Click(button);
+			Host.Run(2);
+			Assert.True(Shows(shown), shown);
+			if (home)
+			{
+				Click("HomeIcon");
+			}
+			else
+			{
+				Key(KeyCode.Escape);
+			}
+			Host.Run(1);
+			Assert.Same(scene.MainMenu, scene.Menus.CurrentMenu);
+		}
+		Key(KeyCode.Escape);
+		Assert.True(Host.QuitRequested);
+	}
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void PlayOrJumpStartsARound(bool jump)
+	{
+		Start();
+		if (jump)
+		{
+			Host.ButtonDown("Jump");
+			Host.RunFrame();
+			Host.ButtonUp("Jump");
+		}
+		else
+		{
+			Click("play");
+		}
+		Host.Run(0.5f);
+		Assert.Equal(-0.5f, HeroX, 1);
+		Host.Run(2);
+		Assert.True(HeroX > 5);
+		Assert.True(scene.Game.IslandCollection.Count > 1);
+		var distance = Distance();
+		Host.Run(1);
+		Assert.True(Distance() > distance);
+	}
+
+	[Fact]
+	public void PauseStopsTimeUntilResumeAndMenuGoesHome()
+	{
+		Start();
+		Click("play");
+		Host.Run(3);
+		Click("PauseIcon");
+		Host.Run(0.5f);
+		var x = HeroX;
+		Host.Run(1);
+		Assert.Equal(x, HeroX);
+		Assert.True(Shows("menu") && Shows("resume"));
+		Click("resume");
+		Host.Run(0.5f);
+		Assert.True(HeroX > x);
+		Click("PauseIcon");
+		Click("menu");
+		Host.Run(1);
+		Assert.Same(scene.MainMenu, scene.Menus.CurrentMenu);
+	}
+
+	[Fact]
+	public void RoundEndsWithoutInputAndPlayAgainOrJumpRestarts()
+	{
+		Start();
+		Click("play");
+		var end = scene.Game.InGameUI.EndGameUI;
+		for (int n = 0; n < 2; n++)
+		{
+			for (float t = 0; t < 120 && scene.Menus.CurrentMenu != end; t += 1)
+			{
+				Host.Run(1);
+			}
+			Host.Run(4);
+			Assert.All(new[] { "Distance", "Best", "Daily", "Fruit", end.GameScore + "", end.GameFruit + "" }, t => Assert.True(Shows(t), t));
+			if (n == 0)
+			{
+				Click("play again");
+			}
+			else
+			{
+				Host.ButtonDown("Jump");
+				Host.RunFrame();
+			}
+			Host.Run(0.5f);
+			Assert.Same(scene.Game.InGameUI, scene.Menus.CurrentMenu);
+			Assert.False(scene.Game.Hero.IsDead);
+		}
+	}
+}
