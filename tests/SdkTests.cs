@@ -22,25 +22,26 @@ public class SdkTests : HostTest
 		WaitForGaming();
 		Assert.Equal(LoadStates.Loaded, Gaming.LoadState);
 		Assert.Equal("Fake Player", Gaming.LocalPlayer.DisplayName);
-		var firstSteps = Gaming.GetAchievement("FirstSteps");
-		var collector = Gaming.GetAchievement("Collector");
+		var firstSteps = Gaming.GetAchievement("NoThornsBefore60");
+		var collector = Gaming.GetAchievement("SkipsInARow10");
 		var main = Gaming.GetLeaderboard("Main");
+		var before = collector.CurrentValue;
 		Assert.Equal(10, collector.TargetValue);
 
 		Gaming.UnlockAchievement(firstSteps);
 		Gaming.IncrementAchievement(collector, 3);
 		WaitForGaming();
 		Gaming.SetAchievement(collector, 2);
-		Gaming.PostScore(main, 1234, "run");
+		Gaming.PostScore(main, 1234567, "run");
 		WaitForGaming();
 		Gaming.UpdateAchievements();
 		Gaming.UpdateLeaderboards();
 		WaitForGaming();
 		Assert.Equal(AchievementStates.Unlocked, firstSteps.State);
 		Assert.Equal(AchievementStates.Revealed, collector.State);
-		Assert.Equal(3, collector.CurrentValue);
+		Assert.Equal(before + 3, collector.CurrentValue);
 		var standing = main.GetStanding(LeaderboardTimeScopes.AllTime, LeaderboardPlayerScopes.Public);
-		Assert.Equal((1L, 1234L), (standing.Rank, standing.Score));
+		Assert.Equal((1L, 1234567L), (standing.Rank, standing.Score));
 
 		Gaming.Logout();
 		Host.RunFrame();

@@ -117,6 +117,7 @@ public class StartTests : HostTest
 		Host.Run(0.5f);
 		Assert.True(HeroX > x);
 		Click("PauseIcon");
+		Host.Run(0.5f);
 		Click("menu");
 		Host.Run(1);
 		Assert.Same(scene.MainMenu, scene.Menus.CurrentMenu);

@@ -52,7 +52,7 @@ public class Scene
 		ids.AddRange(FruitTotalTargets.Select((target, i) => ("FruitTotal" + i, target)));
 		ids.AddRange(AnimalTable.Select(a => ("PlayAs" + a.Name, 1)));
 		ids.AddRange(GlobalHooks.Concat(BestHooks).Concat(RunHooks).Select(h => (h.Id, h.Target)));
-		var config = Asset<GamingConfig>("GamingConfig");
+		var config = new GameObject("GamingConfig").AddComponent<GamingConfig>();
 		config.Achievements = ids.Select(a => new GamingConfig.Achievement { AchievementId = a.Id, TargetValue = a.Target }).ToArray();
 		config.Leaderboards = new[] { new GamingConfig.Leaderboard { LeaderboardId = "Main" } };
 		Host.RegisterResource("DORDETEC/GamingConfig", config);
@@ -95,7 +95,7 @@ public class Scene
 
 		// The water at height 0 (Animal's buoyancy acts below y 0), its look, and the wind over it.
 		var water = Add<Water>("Water", root);
-		var waterVisual = Add<MeshFilter>("WaterVisual", root).gameObject.AddComponent<MeshRenderer>().gameObject.AddComponent<WaterVisual>();
+		var waterVisual = Add<MeshRenderer>("WaterVisual", root).gameObject.AddComponent<WaterVisual>();
 		waterVisual.Water = water;
 		var quality = Add<QualityManager>("QualityManager", root);
 		water.QualityManager = quality;
@@ -113,12 +113,13 @@ public class Scene
 		water.SkipPrefab = skip.transform;
 		water.WakePrefab = Prefab<Wake>("Wake");
 		water.WakePrefab.Ripple = Model(water.WakePrefab.transform, "WakeRipple").transform;
+		Add<LineRenderer>("WakeTrail", water.WakePrefab.transform, 0, 0.05f);
 		var winds = new GameObject[2];
 		for (int i = 0; i < winds.Length; i++)
 		{
-			winds[i] = Add("Wind" + i, root);
-			var wind = winds[i].AddComponent<LineRenderer>().gameObject.AddComponent<Wind>();
+			var wind = Add<Wind>("Wind" + i, root);
 			wind.SpawnBox = windArea;
+			winds[i] = wind.gameObject;
 		}
 		quality.HighQualityEntities = winds;
 
@@ -162,7 +163,7 @@ public class Scene
 		cage.GameManager = game;
 		var wobbler = Add<ObstacleWobbler>("ObstacleWobbler", root);
 		wobbler.Game = game;
-		var shadow = Add<MeshFilter>("HeroShadow", root).gameObject.AddComponent<MeshRenderer>().gameObject.AddComponent<BlobShadow>();
+		var shadow = Add<BlobShadow>("HeroShadow", root);
 		shadow.IslandCollection = islands;
 		shadow.QualityManager = quality;
 		var shadowFollow = shadow.gameObject.AddComponent<MoveToTransform>();
@@ -330,11 +331,12 @@ public class Scene
 			theme.ChefCampPropPrefab = Camp(t.Name + "Camp");
 			if (t.Name == "Winter")
 			{
-				theme.WeatherParticles = Add("Snow", root);
-				theme.WeatherParticles.AddComponent<ScreenSpaceFollower>().ScreenY = 1;
-				theme.WeatherParticles.GetComponent<ScreenSpaceFollower>().Distance = 10;
-				theme.WeatherParticles.AddComponent<WaterSplash>().SplashSystem = theme.WeatherParticles.AddComponent<ParticleSystem>();
-				theme.WeatherParticles.SetActive(false);
+				var snow = Add<ScreenSpaceFollower>("Snow", root);
+				snow.ScreenY = 1;
+				snow.Distance = 10;
+				snow.gameObject.AddComponent<WaterSplash>().SplashSystem = snow.gameObject.AddComponent<ParticleSystem>();
+				theme.WeatherParticles = snow.gameObject;
+				snow.gameObject.SetActive(false);
 			}
 			var unlock = Add<UnlockTheme>(t.Name, unlocks.transform);
 			unlock.Identifier = t.Name;
@@ -354,6 +356,8 @@ public class Scene
 		interstitials.LoadRetryCooldown = 10;
 		Add<SoundSourcePool>(SoundSourcePool.SingletonName, root);
 		Add<ManagedPool>(ManagedPool.SingletonName, root);
+		Add<Loop>(Loop.SingletonName, root);
+		Add<Dispatch>(Dispatch.SingletonName, root);
 		var storeItems = new[] {
 			Purchase(store, "fruit_small", Fruits("Fruit basket", "basket", 2500, "A basket full of fruit.")),
 			Purchase(store, "fruit_large", Fruits("Fruit truck", "truck", 10000, "A truck full of fruit.")),
@@ -368,7 +372,7 @@ public class Scene
 		unlocks.Game = game;
 
 		// Music and sound.
-		var music = Add<AudioSource>("MusicPlayer", root).gameObject.AddComponent<MusicPlayer>();
+		var music = Add<MusicPlayer>("MusicPlayer", root);
 		music.CurrentTrack = MusicPlayer.Tracks.Menu;
 		var sound = Add<SoundPlayer>("SoundPlayer", root);
 
@@ -645,10 +649,8 @@ public class Scene
 
 	Transform Camp(string name)
 	{
-		var camp = Prefab<MeshFilter>(name);
-		camp.gameObject.AddComponent<MeshRenderer>();
+		var camp = Prefab<CombineChildren>(name);
 		camp.gameObject.AddComponent<Campfire>();
-		camp.gameObject.AddComponent<CombineChildren>();
 		Model(camp.transform, "Tent");
 		var quad = camp.gameObject.AddComponent<BoxCollider>();
 		quad.size = new Vector3(4, 0, 2);
@@ -674,12 +676,9 @@ public class Scene
 
 	Island IslandObject(string name, Transform parent)
 	{
-		var island = Add<MeshFilter>(name, parent).gameObject;
-		island.AddComponent<MeshRenderer>();
-		var result = island.AddComponent<Island>();
-		island.AddComponent<IslandVisual>();
-		Add<MeshFilter>("Ripples", island.transform).gameObject.AddComponent<MeshRenderer>().gameObject.AddComponent<IslandRipples>();
-		return result;
+		var island = Add<IslandVisual>(name, parent).GetComponent<Island>();
+		Add<IslandRipples>("Ripples", island.transform);
+		return island;
 	}
 
 	T Tutorial<T>(Composer composer, Island island) where T : BaseTutorial
@@ -902,10 +901,5 @@ public class Scene
 		var renderer = model.gameObject.AddComponent<MeshRenderer>();
 		renderer.material = Host.Placeholder<Material>(name);
 		return renderer;
-	}
-
-	static T Asset<T>(string name) where T : Component
-	{
-		return new GameObject(name).AddComponent<T>();
 	}
 }

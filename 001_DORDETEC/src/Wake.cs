@@ -22,7 +22,7 @@ public class Wake : MonoBehaviour
 	public void Awake()
 	{
 		Water = FindObjectOfType<Water>();
-		LineRenderer = FindObjectOfType<LineRenderer>();
+		LineRenderer = GetComponentInChildren<LineRenderer>();
 	}
 
 	public void LateUpdate()

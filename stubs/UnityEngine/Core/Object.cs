@@ -1,5 +1,6 @@
 // Stands in for the game engine's base object: the engine's null, Instantiate, Destroy, Find, and its serialisation rules.
 using System;
+using System.Runtime.CompilerServices;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -152,7 +153,7 @@ namespace UnityEngine
 					else if (t.IsArray)
 						v = Array.CreateInstance(t.GetElementType(), 0);
 					else if (t.IsGenericType || IsSerializableClass(t))
-						v = Activator.CreateInstance(t, true);
+						v = New(t);
 					f.SetValue(o, v);
 				}
 				if (v != null && IsSerializableClass(v.GetType()) && depth < 7)
@@ -176,6 +177,12 @@ namespace UnityEngine
 					f.SetValue(dst, Value(f.GetValue(src), map, depth));
 			Defaults(dst, depth);
 		}
+
+		/// <summary>
+		/// As the engine's serialiser: the parameterless constructor where there is one, else an uninitialised object.
+		/// </summary>
+		static object New(Type t) => t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
+			? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
 
 		static Object Remap(Object o, Dictionary<Object, Object> map) => o is not null && map.TryGetValue(o, out var m) ? m : o;
 
@@ -201,7 +208,7 @@ namespace UnityEngine
 			}
 			if (!IsSerializableClass(v.GetType()) || depth >= 7)
 				return v;
-			var copy = Activator.CreateInstance(v.GetType(), true);
+			var copy = New(v.GetType());
 			Copy(v, copy, map, depth + 1);
 			return copy;
 		}
