@@ -7,39 +7,6 @@ using Xunit;
 /// </summary>
 public class StartTests : HostTest
 {
-	Scene scene;
-
-	/// <summary>
-	/// The scene at its main menu; a first run plays the tutorial instead of a round, so it is marked played.
-	/// </summary>
-	void Start(bool tutorialPlayed = true)
-	{
-		if (tutorialPlayed)
-		{
-			PlayerPrefs.SetInt("TutorialState", 0);
-		}
-		scene = Scene.Build();
-		Host.Run(3);
-	}
-
-	static bool Shows(string text) => Scene.Find(text) != null;
-
-	static void Click(string text)
-	{
-		var rect = Scene.Find(text) ?? Host.Drawn.Last(d => d.Texture == text).Rect;
-		Host.Click(rect.center.x, rect.center.y);
-	}
-
-	static void Key(KeyCode key)
-	{
-		Host.KeyDown(key);
-		Host.RunFrame();
-	}
-
-	static int Distance() => Host.Drawn.Select(d => d.Text).Where(t => t != null && t.EndsWith("m")).Select(t => int.Parse(t.TrimEnd('m'))).Single();
-
-	float HeroX => scene.Game.Hero.transform.position.x;
-
 	[Fact]
 	public void MainMenuAppearsAfterTheIntro()
 	{

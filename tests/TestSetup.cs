@@ -46,6 +46,39 @@ public abstract class HostTest
 		Host.Reset();
 	}
 
+	protected Scene scene;
+
+	/// <summary>
+	/// The scene at its main menu; a first run plays the tutorial instead of a round, so it is marked played.
+	/// </summary>
+	protected void Start(bool tutorialPlayed = true)
+	{
+		if (tutorialPlayed)
+		{
+			PlayerPrefs.SetInt("TutorialState", 0);
+		}
+		scene = Scene.Build();
+		Host.Run(3);
+	}
+
+	protected static bool Shows(string text) => Scene.Find(text) != null;
+
+	protected static void Click(string text)
+	{
+		var rect = Scene.Find(text) ?? Host.Drawn.Last(d => d.Texture == text).Rect;
+		Host.Click(rect.center.x, rect.center.y);
+	}
+
+	protected static void Key(KeyCode key)
+	{
+		Host.KeyDown(key);
+		Host.RunFrame();
+	}
+
+	protected static int Distance() => Host.Drawn.Select(d => d.Text).Where(t => t != null && t.EndsWith("m")).Select(t => int.Parse(t.TrimEnd('m'))).Single();
+
+	protected float HeroX => scene.Game.Hero.transform.position.x;
+
 	public class Orderer : ITestCollectionOrderer
 	{
 		public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
