@@ -87,6 +87,7 @@ public class GameRulesTests : HostTest
 		var game = Add<GameManager>("Game", root.transform);
 		game.SpawnPoint = game.transform;
 		game.AnimalPrefab = HeroPrefab(root.transform);
+		game.AnimalPrefab.Water = Add<Water>("Water", root.transform);
 		game.AnimalFeaturesPrefab = game.AnimalPrefab.Features;
 		game.InGameUI = Add<InGameUI>("InGameUI", root.transform);
 		game.InGameUI.Camera = Add<ChaseCamera>("GameCamera", root.transform);
@@ -174,7 +175,7 @@ public class GameRulesTests : HostTest
 		manager.GotoMenu(options);
 		manager.GotoMenu(shop);
 		Assert.Equal(new[] { MenuStates.Inactive, MenuStates.Inactive, MenuStates.Active }, states());
-		// Options has no camera, so the nearest one below it stays.
+		// Shop and options have no camera, so the engine camera stays at the nearest one below, main's.
 		Assert.Equal(new Vector3(1, 2, -7), camera.transform.position);
 
 		manager.PopMenu();

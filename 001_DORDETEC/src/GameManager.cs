@@ -44,11 +44,10 @@ public class GameManager : MonoBehaviour
 	{
 		if (Hero != null)
 		{
-			// During a tutorial, distance counts only from the tutorial end, so tutorial islands
-			// earn no score.
+			// After a tutorial, distance counts only from the tutorial end (0 in a round without
+			// one), so tutorial islands earn no score.
 			float startX = SpawnPoint.position.x + 3;
-			if (IsTutorialActive)
-				startX = Mathf.Max(Hero.TutorialEndX, startX);
+			startX = Mathf.Max(Hero.TutorialEndX, startX);
 
 			// Score never decreases, so running back does not lower it. Each 5 units past startX
 			// is one point; with startX 13 and the hero at x 63, Score is 10. Before startX the

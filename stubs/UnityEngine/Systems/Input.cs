@@ -75,6 +75,11 @@ namespace UnityEngine
 		public static void MouseDown(float x, float y) => QueueMouse(x, y, true);
 		public static void MouseUp(float x, float y) => QueueMouse(x, y, false);
 
+		/// <summary>
+		/// Moves the mouse without a press or release: a drag while the button is held.
+		/// </summary>
+		public static void MouseMove(float x, float y) => queuedInput.Add(() => Input.mouse = Device(x, y));
+
 		static void QueueMouse(float x, float y, bool down) => queuedInput.Add(() =>
 		{
 			Input.mouse = Device(x, y);
