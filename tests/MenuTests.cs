@@ -150,6 +150,11 @@ public class MenuTests : HostTest
 		var end = scene.Game.InGameUI.EndGameUI;
 		foreach (var affordable in new[] { false, true })
 		{
+			if (affordable)
+			{
+				Unlocks.FruitCurrency = 100;
+				Click("play again");
+			}
 			for (float t = 0; t < 120 && scene.Menus.CurrentMenu != end; t += 1)
 			{
 				Host.Run(1);
@@ -157,11 +162,6 @@ public class MenuTests : HostTest
 			Host.Run(4);
 			Assert.Equal(affordable, Unlocks.FruitCurrency >= 100);
 			Assert.Equal(affordable, Host.Drawn.Any(d => d.Texture == "InfoIcon"));
-			Unlocks.FruitCurrency = 100;
-			if (!affordable)
-			{
-				Click("play again");
-			}
 		}
 		Click("upgrades");
 		Host.Run(1);
@@ -179,19 +179,22 @@ public class MenuTests : HostTest
 		Assert.True(Shows("You need 3000 fruit for Winter."));
 		Click("ok");
 		Host.Run(1);
+		var themes = Object.FindObjectOfType<ThemeManager>();
+		Assert.Equal("Paradise", themes.CurrentTheme.Name);
 		Host.Click(padlocks[0].x, padlocks[0].y);
 		Host.Run(1);
 		Assert.True(Shows("spend 1000 fruit for Autumn?"));
 		Click("yes");
 		Host.Run(0.1f);
-		Assert.Contains(Host.Drawn, d => d.Texture == "ThemeChangeFlashTexture");
+		Assert.Contains(Host.Drawn, d => d.Texture == "ThemeChangeFlashTexture" && d.Alpha > 0);
 		Host.Run(1);
-		var themes = Object.FindObjectOfType<ThemeManager>();
 		var autumn = themes.CurrentTheme;
 		Assert.Equal("Autumn", autumn.Name);
 		Assert.True(Shows("Autumn"));
 		Assert.Equal(500, Unlocks.FruitCurrency);
 		Assert.Equal("Autumn", PlayerPrefs.GetString("ThemeManager.CurrentTheme", ""));
+		Assert.Same(autumn.Water, themes.Water.Water.Config);
+		Assert.Same(autumn.Backdrop, themes.Backdrop.Config);
 		Assert.Same(autumn.Biomes, scene.Game.Composer.Biomes);
 		Assert.Same(autumn.Biomes[0], themes.IslandsToChange[0].Biome);
 		Assert.Same(autumn.Textures.WindowFrame, themes.WindowFrameStyle.Style.normal.background);
@@ -233,9 +236,8 @@ public class MenuTests : HostTest
 	{
 		Start();
 		Click("options");
-		Host.Run(2);
 		bool OnScreen(string text) => Scene.Find(text).Value.center.x is > 0 and < 1280;
-		Host.Run(3);
+		Host.Run(5);
 		Assert.True(OnScreen("Made by a small team") && !OnScreen("Songs by our composer"));
 		Host.Run(2);
 		Assert.True(OnScreen("Songs by our composer") && !OnScreen("Made by a small team"));

@@ -1,175 +1,263 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
+/// <summary>
+/// A round's jobs, played as a player plays them: a press on the left half of the screen jumps, on
+/// the right half dashes; obstacles and fruit are set down where the hero runs.
+/// </summary>
 public class RoundTests : HostTest
 {
-	readonly ITestOutputHelper o;
-	public RoundTests(ITestOutputHelper o) { this.o = o; }
+	Animal Hero => scene.Game.Hero;
 
-	void P(string tag)
-	{
-		var h = scene.Game.Hero;
-		o.WriteLine($"{tag} t={Time.time:F2} x={h.Position.x:F2} y={h.Position.y:F2} vx={h.Velocity.x:F1} vy={h.Velocity.y:F1} g={h.IsGrounded} dead={h.IsDead} hp={h.HP:F2} boost={h.Boost:F2} dash={h.IsDashing} bub={h.BubbleCounter} stats={string.Join(",", h.RunStats.Stats.Where(s => s.Value != 0).Select(s => s.Identifier + "=" + s.Value))} fruit={scene.Game.GameFruit} score={scene.Game.Score}");
-	}
+	int Stat(string name) => Hero.RunStats.GetValue(name);
 
-	Obstacle Prefab(string name) => scene.Game.Composer.GetComponentsInChildren<DecorationTable>(true).SelectMany(t => t.Sets).SelectMany(x => x.Entries).First(e => e.name == name);
-	Island StartIsland => scene.Game.IslandCollection[0];
-	void Press(string b) { Host.ButtonDown(b); Host.RunFrame(); Host.ButtonUp(b); }
-
-	[Fact]
-	public void ExploreIslands()
-	{
-		Start();
-		Click("play");
-		var h = scene.Game.Hero;
-		var islands = scene.Game.IslandCollection;
-		Island first = null;
-		for (int f = 0; f < 30 * 12; f++)
-		{
-			var isle = h.RunningIsland;
-			if (isle != null && h.Position.x > isle.RightX - 1.5f) Host.ButtonDown("Jump");
-			if (h.Velocity.y < 0) Host.ButtonUp("Jump");
-			Host.RunFrame();
-			if (first == null && islands.Count > 1) first = islands[1];
-			if (f % 30 == 0) { P("f"); o.WriteLine(string.Join(" ", islands.Islands.Select(s => $"{s.name}:{s.LeftX:F1}-{s.RightX:F1} next={(s.Pathing.Last().Next?.Position.ToString() ?? "-")} {s.Pathing.Last().Transition} first={s.Pathing[0].Position}")) + " firstAlive=" + (first != null)); }
-		}
-	}
-
-	[Fact]
-	public void ExploreDash()
+	void Round()
 	{
 		Start();
 		Click("play");
 		Host.Run(1);
-		var h = scene.Game.Hero;
-		Press("Dash"); P("dash1");
-		Host.Run(1); P("after");
-		Press("Dash"); P("dash2");
-		h.GrantMegaBoost(3);
-		var x = h.Position.x;
-		Prefab("Bramble").Place(StartIsland, new Vector2(x + 4, 1));
-		Prefab("Hive").Place(StartIsland, new Vector2(x + 7, 1));
-		Press("Dash"); P("dash3");
-		Host.Run(1); P("after3");
-		Prefab("Cage").Place(StartIsland, new Vector2(h.Position.x + 6, 1));
-		Host.ButtonDown("Jump");
-		for (int i = 0; i < 30 && h.Velocity.y >= 0; i++) Host.RunFrame();
-		Host.ButtonUp("Jump");
-		Press("Dash"); P("dash4");
-		for (int i = 0; i < 20; i++) { Host.RunFrame(); P("f"); }
-		foreach (var l in Host.Log.Distinct().Skip(11).Take(40)) o.WriteLine(l);
 	}
 
-	[Fact]
-	public void ExploreObstacles()
+	/// <summary>
+	/// Sets one of the island builders' obstacles down on the start island at x.
+	/// </summary>
+	void Place(string name, float x)
 	{
-		Start();
-		Click("play");
-		Host.Run(0.5f);
-		var h = scene.Game.Hero;
-		Prefab("Bramble").Place(StartIsland, new Vector2(6, 1));
-		Prefab("Bramble").Place(StartIsland, new Vector2(9, 1));
-		Prefab("Hive").Place(StartIsland, new Vector2(20, 1));
-		Prefab("Bramble").Place(StartIsland, new Vector2(31, 1));
-		Prefab("Bramble").Place(StartIsland, new Vector2(35, 1));
-		for (int i = 0; i < 30 * 7; i++)
+		var prefab = scene.Game.Composer.GetComponentsInChildren<DecorationTable>(true).SelectMany(t => t.Sets).SelectMany(s => s.Entries).First(e => e.name == name);
+		prefab.Place(scene.Game.IslandCollection[0], new Vector2(x, 1));
+	}
+
+	static void Until(Func<bool> done)
+	{
+		for (int i = 0; i < 300 && !done(); i++)
 		{
-			if (h.Position.x > 29 && h.Position.x < 29.3f) h.SetBubbleCounter(1);
-			if (h.Position.x > 33 && h.Position.x < 33.3f) h.HP = 0.45f;
 			Host.RunFrame();
-			if (i % 5 == 0) P("f thorns=" + (h.Visuals.Thorns != null) + " hive=" + (h.Visuals.HeadHive != null) + " bees=" + string.Join(",", Object.FindObjectsOfType<Swarm>().Select(b => b.Target?.name + "@" + b.transform.position.x.ToString("F1"))));
 		}
-		foreach (var l in Host.Log.Distinct().Skip(11).Take(40)) o.WriteLine(l);
 	}
 
-	[Fact]
-	public void ExploreFruit()
-	{
-		Start();
-		Click("play");
-		Host.Run(0.5f);
-		var line = Prefab("FruitLine");
-		foreach (var x in new[] { 5, 10, 15 }) line.Place(StartIsland, new Vector2(x, 1));
-		for (int i = 0; i < 10; i++) { Host.Run(0.3f); P("f"); o.WriteLine(string.Join(" ", Host.Drawn.Where(d => d.Text != null).Select(d => d.Text))); }
-	}
+	void RunTo(float x) => Until(() => HeroX >= x);
 
-	[Fact]
-	public void ExploreSkip()
+	/// <summary>
+	/// Presses on the left half when asked and lets go once the hero falls.
+	/// </summary>
+	void Jump(bool press)
 	{
-		Start();
-		Click("play");
-		Host.Run(1f);
-		var h = scene.Game.Hero;
-		h.Runner = null;
-		h.Position = new Vector2(-45, 2);
-		bool held = false;
-		for (int i = 0; i < 90; i++)
+		if (press && !Input.GetMouseButton(0))
 		{
-			if (h.Position.y < 0.3f && h.Velocity.y < 0 && !held) { Host.ButtonDown("Jump"); held = true; }
-			else if (held) { Host.ButtonUp("Jump"); held = false; }
-			if (i == 20 || i == 22) Host.ButtonDown("Jump");
-			Host.RunFrame(); P("f" + i);
+			Host.MouseDown(320, 360);
+		}
+		else if (Input.GetMouseButton(0) && Hero.Velocity.y < 0)
+		{
+			Host.MouseUp(320, 360);
+		}
+	}
+
+	static void Dash() => Host.Click(960, 360);
+
+	[Fact]
+	public void IslandsAreBuiltAheadOneGapApartLinkedAndUnloadedBehind()
+	{
+		Round();
+		var islands = scene.Game.IslandCollection;
+		Until(() => islands.Count > 1);
+		var first = islands[1];
+		for (int i = 0; i < 30 * 30 && first != null; i++)
+		{
+			var island = Hero.RunningIsland;
+			Jump(island != null && HeroX > island.RightX - 1.5f);
+			Host.RunFrame();
+		}
+		Assert.True(first == null);
+		Assert.True(islands.Islands.Last().RightX >= HeroX + scene.Game.Composer.LoadDistance);
+		for (int i = 2; i < islands.Count; i++)
+		{
+			Assert.True(islands[i - 1].RightX >= HeroX - islands.UnloadDistance);
+			Assert.InRange(islands[i].LeftX - islands[i - 1].RightX, 1, 10.5f);
+			var last = islands[i - 1].Pathing.Last();
+			Assert.Same(islands[i].Pathing[0], last.Next);
+			Assert.Equal(PathingNode.Transitions.Jump, last.Transition);
 		}
 	}
 
 	[Fact]
-	public void ExploreTutorial()
+	public void FirstRunPlaysTheTutorialsInOrderThenScoresFromTheirEnd()
 	{
 		Start(false);
 		Click("play");
-		var h = scene.Game.Hero;
-		string last = null;
-		bool held = false;
-		Island done = null;
-		for (int f = 0; f < 30 * 80 && !scene.Game.Hero.IsGameOver; f++)
+		var seen = new List<BaseTutorial>();
+		var tapped = new HashSet<Island>();
+		while (!(seen.LastOrDefault() is StateClearTutorial) && Time.time < 120)
 		{
-			var isle = h.RunningIsland;
-			var t = isle?.Tutorial;
-			var name = scene.Game.CurrentlyRunningTutorial?.GetType().Name;
-			if (name != last) { P("tut " + name + " island " + isle?.name); last = name; }
-			if (isle != null && isle != done && t != null)
+			var tutorial = scene.Game.CurrentlyRunningTutorial;
+			// Jump for the target, dash before the brambles, jump into the fruit.
+			var island = Hero.RunningIsland;
+			var at = tutorial is JumpingTutorial ? 13 : tutorial is DashingTutorial ? 10 : tutorial is FruitTutorial ? 3 : 99;
+			var tap = island != null && island.Tutorial == tutorial && HeroX - island.Position.x > at && tapped.Add(island);
+			if (tap && tutorial is DashingTutorial)
 			{
-				var lx = h.Position.x - isle.Position.x;
-				var (button, at) = t is JumpingTutorial ? ("Jump", 13f) : t is DashingTutorial ? ("Dash", 10f) : t is FruitTutorial ? ("Jump", 3f) : (null, 0f);
-				if (button != null && lx > at && (t is JumpingTutorial == false || isle.name != "Generated Island #1"))
-				{
-					Host.ButtonDown(button);
-					held = true;
-					done = isle;
-				}
+				Dash();
 			}
-			if (held && h.Velocity.y < 0) { Host.ButtonUp("Jump"); Host.ButtonUp("Dash"); held = false; }
+			Jump(tap && !(tutorial is DashingTutorial));
 			Host.RunFrame();
-			if (f % 60 == 0) P("f" + f);
+			if (scene.Game.CurrentlyRunningTutorial != tutorial && scene.Game.CurrentlyRunningTutorial != null)
+			{
+				seen.Add(scene.Game.CurrentlyRunningTutorial);
+			}
 		}
-		P("end");
-		o.WriteLine(scene.Menus.CurrentMenu.name + " " + PlayerPrefs.GetInt("TutorialState", -1) + " end " + h.TutorialEndX);
+		Assert.Equal(new[] { typeof(JumpingTutorial), typeof(DashingTutorial), typeof(FruitTutorial), typeof(StateClearTutorial) }, seen.Select(t => t.GetType()));
+		Assert.True(Stat("TargetsHit") > 0 && Stat("BramblesSmashed") >= 3 && Stat("FruitGathered") > 7);
+		Assert.Equal(0, scene.Game.GameFruit);
+		Assert.False(Hero.TutorialActive);
+		Assert.Equal(0, scene.Game.Score);
+		Host.Run(2);
+		Assert.InRange(Distance(), 1, 5);
+		Assert.Equal(-1, PlayerPrefs.GetInt("TutorialState", -1));
+		Click("PauseIcon");
+		Host.Run(0.5f);
+		Click("menu");
+		Host.Run(1);
+		Assert.Equal(0, PlayerPrefs.GetInt("TutorialState", -1));
 	}
 
 	[Fact]
-	public void ExploreJump()
+	public void OptionsTutorialButtonPlaysOneTutorialRoundThatWaitsForItsGoal()
 	{
 		Start();
-		Click("play");
-		Host.Run(1.5f);
-		P("before");
-		Host.MouseDown(300, 400);
-		for (int i = 0; i < 8; i++) { Host.RunFrame(); P("held"); }
-		Host.MouseUp(300, 400);
-		Host.MouseDown(300, 400);
-		Host.RunFrame(); P("air");
-		Host.MouseUp(300, 400);
-		Host.RunFrame(); P("air");
-		Host.ButtonDown("Jump");
-		Host.RunFrame(); P("air2");
-		Host.ButtonUp("Jump");
-		for (int i = 0; i < 30; i++) { Host.RunFrame(); P("fall"); }
-		Host.ButtonDown("Dash");
-		Host.RunFrame(); P("dash");
-		Host.ButtonUp("Dash");
-		for (int i = 0; i < 20; i++) { Host.RunFrame(); P("dashing"); }
-		foreach (var l in Host.Log.Distinct().Skip(10).Take(40)) o.WriteLine(l);
+		Click("options");
+		Host.Run(2);
+		Click("tutorial");
+		Assert.Equal(UnlocksManager.TutorialStates.OneRound, scene.Game.UnlocksManager.TutorialState);
+		Host.Run(12);
+		Assert.Same(scene.Game.InGameUI, scene.Menus.CurrentMenu);
+		Assert.True(Hero.TutorialActive && HeroX > 64);
+		Assert.IsType<JumpingTutorial>(scene.Game.Composer.CurrentTutorial);
+		Click("PauseIcon");
+		Host.Run(0.5f);
+		Click("menu");
+		Host.Run(1);
+		Assert.Equal(UnlocksManager.TutorialStates.Off, scene.Game.UnlocksManager.TutorialState);
+	}
+
+	[Fact]
+	public void JumpsRiseAirJumpsRunOutSkipsRefundThemAndLettingGoShortens()
+	{
+		Round();
+		Assert.True(Hero.IsGrounded);
+		Assert.Equal(Hero.Speed, Hero.Velocity.x);
+		var peaks = new List<float>();
+		foreach (var frames in new[] { 10, 1 })
+		{
+			Host.MouseDown(320, 360);
+			for (int i = 0; i < frames; i++)
+			{
+				Host.RunFrame();
+			}
+			Host.MouseUp(320, 360);
+			var peak = 0f;
+			for (int i = 0; i < 60 && !Hero.IsGrounded; i++)
+			{
+				Host.RunFrame();
+				peak = Mathf.Max(peak, Hero.Position.y);
+			}
+			peaks.Add(peak);
+		}
+		Assert.True(peaks[0] > 2.9f && peaks[1] < 2.4f);
+
+		// Over open water, behind the start island: an air jump, then none is left until a skip.
+		Hero.Runner = null;
+		Hero.Position = new Vector2(-45, 2);
+		Host.Run(0.2f);
+		for (int n = 0; n < 2; n++)
+		{
+			Until(() => Hero.Position.y > 0.55f);
+			Host.ButtonDown("Jump");
+			Host.RunFrame();
+			Host.ButtonUp("Jump");
+			Host.Click(320, 360);
+			Assert.Equal(3 + n, Stat("Jumps"));
+			Until(() => Hero.Position.y < 0.3f);
+			Host.Click(320, 360);
+			Assert.True(Hero.Velocity.y > 0);
+			Assert.Equal(n + 1, Stat("Skips"));
+			Assert.Equal(n + 1, Stat("SkipsInARow"));
+		}
+	}
+
+	[Fact]
+	public void DashCostsABoostUnlessMegaAndTramplesBramblesHivesAndCages()
+	{
+		Round();
+		Dash();
+		Assert.Equal(0, Hero.Boost);
+		Host.Run(0.3f);
+		Assert.Equal(Hero.DashSpeed, Hero.Velocity.x, 1);
+		Host.Run(1);
+		Dash();
+		Assert.False(Hero.IsDashing);
+		Assert.Equal(1, Stat("Dashes"));
+
+		Hero.GrantMegaBoost(3);
+		Place("Bramble", HeroX + 4);
+		Place("Hive", HeroX + 7);
+		Dash();
+		Host.Run(0.6f);
+		// The cage hangs high: jump, and dash through it at the top.
+		Place("Cage", HeroX + 6);
+		Host.MouseDown(320, 360);
+		Until(() => Hero.Velocity.y < 0);
+		Host.MouseUp(320, 360);
+		Dash();
+		Host.Run(0.5f);
+		Assert.Equal(new[] { 3, 1, 1, 1 }, new[] { Stat("Dashes"), Stat("BramblesSmashed"), Stat("HivesSmashed"), Stat("CagesSmashed") });
+		Assert.Equal(Hero.BoostMax, Hero.Boost);
+		Assert.Equal(Hero.HPMax, Hero.HP);
+	}
+
+	[Fact]
+	public void FruitFillsTheBoostUpToItsMaxEveryTenthCountsTwiceAndTheHudShowsIt()
+	{
+		Round();
+		foreach (var x in new[] { 8, 13, 18 })
+		{
+			Place("FruitLine", x);
+		}
+		Host.Run(3.5f);
+		Assert.Equal(15, Stat("FruitGathered"));
+		Assert.Equal(16, scene.Game.GameFruit);
+		Assert.Equal(Hero.BoostMax, Hero.Boost);
+		Assert.True(Shows("16"));
+	}
+
+	[Fact]
+	public void HitsCostHeartsUnlessBubbledOrJustHurtAndHalfAHeartKills()
+	{
+		Round();
+		foreach (var (name, x) in new[] { ("Bramble", 6), ("Bramble", 9), ("Hive", 20), ("Bramble", 31), ("Bramble", 35) })
+		{
+			Place(name, x);
+		}
+		RunTo(8);
+		Assert.Equal(2, Hero.HP);
+		Assert.NotNull(Hero.Visuals.Thorns);
+		RunTo(18);
+		Assert.InRange(Hero.HP, 2, 2.1f);
+		Assert.Equal(1, Stat("BramblesHit"));
+		RunTo(25);
+		Assert.InRange(Hero.HP, 1, 1.1f);
+		Assert.Equal(1, Stat("HivesHit"));
+		Assert.NotNull(Hero.Visuals.HeadHive);
+		Assert.Same(Hero, scene.Game.GetComponentsInChildren<Swarm>().Single().Target);
+		Hero.SetBubbleCounter(1);
+		RunTo(33);
+		Assert.InRange(Hero.HP, 1, 1.1f);
+		Assert.Equal(0, Hero.BubbleCounter);
+		Assert.Equal(2, Stat("BramblesHit"));
+		Hero.HP = 0.45f;
+		Until(() => Hero.IsDead);
+		Assert.True(HeroX < 36);
+		Assert.Equal(3, Stat("BramblesHit"));
 	}
 }

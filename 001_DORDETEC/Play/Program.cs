@@ -63,12 +63,14 @@ public static class Program
 					}
 					break;
 				case "quit":
+					Host.Quit();
 					return 0;
 				default:
 					Console.WriteLine("Unknown command: " + line);
 					break;
 			}
 		}
+		Host.Quit();
 		return 0;
 	}
 }

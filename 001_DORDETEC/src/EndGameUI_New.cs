@@ -373,7 +373,8 @@ public class EndGameUI_New : ContentMenu
         var appId = "YOUR_FACEBOOK_APP_ID";
         var img = url;
 
-        var uri = new UriBuilder("https", "www.facebook.com", -1, ("/dialog/feed?app_id=" + appId + "&name=" + Uri.EscapeUriString(name) +
+        // The query is passed apart from the path, which UriBuilder escapes "?" and "#" in.
+        var uri = new UriBuilder("https", "www.facebook.com", -1, "/dialog/feed", ("?app_id=" + appId + "&name=" + Uri.EscapeUriString(name) +
             "&caption=" + Uri.EscapeUriString(caption) + "&description=" + Uri.EscapeUriString(desc) + "&redirect_uri=" + Uri.EscapeUriString(redirectTo) +
             "&link=" + Uri.EscapeUriString(url) + "&picture=" + Uri.EscapeUriString(img)));
 
@@ -406,8 +407,9 @@ public class EndGameUI_New : ContentMenu
 
         tags.Add(appStore);
 
-        var uri = new UriBuilder("https", "twitter.com", -1, ("/intent/tweet/?" +
-            "text=" + Uri.EscapeUriString(caption) +
+        // As for Facebook; the caption escapes its "#" itself.
+        var uri = new UriBuilder("https", "twitter.com", -1, "/intent/tweet/", ("?" +
+            "text=" + Uri.EscapeDataString(caption) +
             "&url=" + Uri.EscapeUriString(url) +
             "&hashtags=" + Uri.EscapeUriString(string.Join(",", tags.ToArray())) +
             "&related="+ Uri.EscapeUriString(related)));

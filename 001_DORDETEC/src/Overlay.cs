@@ -111,9 +111,9 @@ public class Overlay : Menu
                             }
                         }
 
-                        // The shop opens only if it is not already shown, so repeated clicks do
-                        // not stack it.
-                        if (UIControl.IsClicked(counterGroup) && Manager.GetMenuState<ShopMenu>() == MenuStates.Removed)
+                        // A click on the counter's row opens the shop, only if it is not already
+                        // shown, so repeated clicks do not stack it.
+                        if (UIControl.IsClicked(heightGroup) && Manager.GetMenuState<ShopMenu>() == MenuStates.Removed)
                         {
                             MainMenu.ZoomPivot = new Vector2(1, 0);
                             ShopMenu.Show(Manager);

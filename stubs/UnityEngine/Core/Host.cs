@@ -75,6 +75,14 @@ namespace UnityEngine
 			return due;
 		}
 
+		/// <summary>The player quitting: OnApplicationQuit, then OnDisable, to every behaviour, and PlayerPrefs written.</summary>
+		public static void Quit()
+		{
+			Send("OnApplicationQuit", false);
+			Send("OnDisable", false);
+			PlayerPrefs.Save();
+		}
+
 		/// <summary>Frames of FrameLength until the seconds have passed.</summary>
 		public static void Run(float seconds)
 		{
