@@ -20,6 +20,7 @@ public class MenuTests : HostTest
 	/// </summary>
 	void Restart()
 	{
+		Host.Quit();
 		var saved = JsonDocument.Parse(File.ReadAllText(Environment.GetEnvironmentVariable("DORDETEC_PREFS")));
 		Host.Reset();
 		foreach (var pref in saved.RootElement.EnumerateObject())
@@ -147,7 +148,6 @@ public class MenuTests : HostTest
 	{
 		Start();
 		Click("play");
-		var end = scene.Game.InGameUI.EndGameUI;
 		foreach (var affordable in new[] { false, true })
 		{
 			if (affordable)
@@ -155,11 +155,7 @@ public class MenuTests : HostTest
 				Unlocks.FruitCurrency = 100;
 				Click("play again");
 			}
-			for (float t = 0; t < 120 && scene.Menus.CurrentMenu != end; t += 1)
-			{
-				Host.Run(1);
-			}
-			Host.Run(4);
+			RunToTheEnd();
 			Assert.Equal(affordable, Unlocks.FruitCurrency >= 100);
 			Assert.Equal(affordable, Host.Drawn.Any(d => d.Texture == "InfoIcon"));
 		}

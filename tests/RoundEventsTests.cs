@@ -12,13 +12,6 @@ public class RoundEventsTests : HostTest
 {
 	Animal Hero => scene.Game.Hero;
 
-	void Play()
-	{
-		Start();
-		Click("play");
-		Host.Run(1);
-	}
-
 	T Place<T>(float x) where T : Component
 	{
 		var island = scene.Game.IslandCollection.Islands[0];
@@ -47,7 +40,7 @@ public class RoundEventsTests : HostTest
 	[Fact]
 	public void BreakingACageInTheAirFreesAnAnimalThatFollows()
 	{
-		Play();
+		StartRound();
 		var cage = Place<Cage>(16);
 		Hero.HP = 1.5f;
 		JumpAt(12.5f);
@@ -62,7 +55,7 @@ public class RoundEventsTests : HostTest
 	[Fact]
 	public void PickupsGrantTheirPowerOnce()
 	{
-		Play();
+		StartRound();
 		var pickups = new Component[] { Place<BubblePickup>(6), Place<Magnet>(8), Place<MegaBoost>(10), Place<ScoreMultiplier>(12) };
 		Host.Run(2);
 		Assert.All(pickups, p => Assert.True(p == null));
@@ -80,7 +73,7 @@ public class RoundEventsTests : HostTest
 	public void ADeadHeroSplashesOnceAndASwimmingHeroIsSlowedGetsABubbleHealsAndDrowns()
 	{
 		// Without input the hero crashes into the side of the first island and falls into the water.
-		Play();
+		StartRound();
 		RunUntil(() => Hero.IsDead);
 		Assert.False(Hero.IsInWater);
 		Host.Run(1.5f);
@@ -119,7 +112,7 @@ public class RoundEventsTests : HostTest
 	[Fact]
 	public void ADeadHeroRevivesOnTheNextIslandOnceThenTheRoundEnds()
 	{
-		Play();
+		StartRound();
 		RunUntil(() => Hero.IsDead);
 		var x = HeroX;
 		Host.Run(1.9f);
@@ -178,7 +171,7 @@ public class RoundEventsTests : HostTest
 	[Fact]
 	public void PauseStopsTheMusicWhereItWasAndResumeGoesOnFromThere()
 	{
-		Play();
+		StartRound();
 		var music = scene.Game.InGameUI.MusicPlayer.GetComponent<AudioSource>();
 		Assert.True(music.isPlaying);
 		Key(KeyCode.Escape);

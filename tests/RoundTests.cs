@@ -14,13 +14,6 @@ public class RoundTests : HostTest
 
 	int Stat(string name) => Hero.RunStats.GetValue(name);
 
-	void Round()
-	{
-		Start();
-		Click("play");
-		Host.Run(1);
-	}
-
 	/// <summary>
 	/// Sets one of the island builders' obstacles down on the start island at x.
 	/// </summary>
@@ -60,7 +53,7 @@ public class RoundTests : HostTest
 	[Fact]
 	public void IslandsAreBuiltAheadOneGapApartLinkedAndUnloadedBehind()
 	{
-		Round();
+		StartRound();
 		var islands = scene.Game.IslandCollection;
 		Until(() => islands.Count > 1);
 		var first = islands[1];
@@ -144,7 +137,7 @@ public class RoundTests : HostTest
 	[Fact]
 	public void JumpsRiseAirJumpsRunOutSkipsRefundThemAndLettingGoShortens()
 	{
-		Round();
+		StartRound();
 		Assert.True(Hero.IsGrounded);
 		Assert.Equal(Hero.Speed, Hero.Velocity.x);
 		var peaks = new List<float>();
@@ -189,7 +182,7 @@ public class RoundTests : HostTest
 	[Fact]
 	public void DashCostsABoostUnlessMegaAndTramplesBramblesHivesAndCages()
 	{
-		Round();
+		StartRound();
 		Dash();
 		Assert.Equal(0, Hero.Boost);
 		Host.Run(0.3f);
@@ -219,7 +212,7 @@ public class RoundTests : HostTest
 	[Fact]
 	public void FruitFillsTheBoostUpToItsMaxEveryTenthCountsTwiceAndTheHudShowsIt()
 	{
-		Round();
+		StartRound();
 		foreach (var x in new[] { 8, 13, 18 })
 		{
 			Place("FruitLine", x);
@@ -234,7 +227,7 @@ public class RoundTests : HostTest
 	[Fact]
 	public void HitsCostHeartsUnlessBubbledOrJustHurtAndHalfAHeartKills()
 	{
-		Round();
+		StartRound();
 		foreach (var (name, x) in new[] { ("Bramble", 6), ("Bramble", 9), ("Hive", 20), ("Bramble", 31), ("Bramble", 35) })
 		{
 			Place(name, x);

@@ -43,13 +43,7 @@ public class ServicesTests : HostTest
 	EndGameUI_New PlayToTheEnd()
 	{
 		Click("play");
-		var end = scene.Game.InGameUI.EndGameUI;
-		for (float t = 0; t < 120 && scene.Menus.CurrentMenu != end; t += 1)
-		{
-			Host.Run(1);
-		}
-		Host.Run(4);
-		return end;
+		return RunToTheEnd();
 	}
 
 	[Fact]

@@ -95,14 +95,9 @@ public class StartTests : HostTest
 	{
 		Start();
 		Click("play");
-		var end = scene.Game.InGameUI.EndGameUI;
 		for (int n = 0; n < 2; n++)
 		{
-			for (float t = 0; t < 120 && scene.Menus.CurrentMenu != end; t += 1)
-			{
-				Host.Run(1);
-			}
-			Host.Run(4);
+			var end = RunToTheEnd();
 			Assert.All(new[] { "Distance", "Best", "Daily", "Fruit", end.GameScore + "", end.GameFruit + "" }, t => Assert.True(Shows(t), t));
 			if (n == 0)
 			{

@@ -79,6 +79,27 @@ public abstract class HostTest
 
 	protected float HeroX => scene.Game.Hero.transform.position.x;
 
+	protected void StartRound()
+	{
+		Start();
+		Click("play");
+		Host.Run(1);
+	}
+
+	/// <summary>
+	/// Runs the round until the end screen shows, as a round left without input ends.
+	/// </summary>
+	protected EndGameUI_New RunToTheEnd()
+	{
+		var end = scene.Game.InGameUI.EndGameUI;
+		for (float t = 0; t < 120 && scene.Menus.CurrentMenu != end; t += 1)
+		{
+			Host.Run(1);
+		}
+		Host.Run(4);
+		return end;
+	}
+
 	public class Orderer : ITestCollectionOrderer
 	{
 		public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)

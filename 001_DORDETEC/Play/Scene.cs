@@ -43,7 +43,8 @@ public class Scene
 
 	/// <summary>
 	/// The SDK's resources, as the build's Resources folder holds them: the game services' config with
-	/// every achievement the code unlocks or sets and the leaderboard "Main". No store config.
+	/// every achievement the code unlocks or sets and the leaderboard "Main". No store config: the editor
+	/// store would sell its products without payment.
 	/// </summary>
 	public static void RegisterResources()
 	{

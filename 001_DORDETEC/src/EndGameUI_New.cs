@@ -407,7 +407,7 @@ public class EndGameUI_New : ContentMenu
 
         tags.Add(appStore);
 
-        // As for Facebook; the caption escapes its "#" itself.
+        // As for Facebook; the caption is escaped as data, so its "#" stays in the text.
         var uri = new UriBuilder("https", "twitter.com", -1, "/intent/tweet/", ("?" +
             "text=" + Uri.EscapeDataString(caption) +
             "&url=" + Uri.EscapeUriString(url) +

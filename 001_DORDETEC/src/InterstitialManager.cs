@@ -37,7 +37,8 @@ public class InterstitialManager : MonoBehaviour
 	{
 		if (loadState == DORDETEC.LoadStates.NotLoaded)
 		{
-			// A failed load retries after LoadRetryCooldown seconds, with no cap on retries.
+			// A failed load, or a shown ad, loads again after LoadRetryCooldown seconds, with no cap
+			// on retries.
 			Invoke("Load", LoadRetryCooldown);
 		}
 	}

@@ -131,8 +131,6 @@ namespace UnityEngine
 		[Obsolete("Use Quaternion.Euler instead. This function was deprecated because it uses radians instead of degrees")]
 		public static Quaternion EulerRotation(float x, float y, float z) => Rad(y, Vector3.up) * Rad(x, Vector3.right) * Rad(z, Vector3.forward);
 
-		internal static Quaternion Euler(float x, float y, float z) => EulerRotation(x * Mathf.Deg2Rad, y * Mathf.Deg2Rad, z * Mathf.Deg2Rad);
-
 		internal static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
 		/// <summary>Looks along forward with the world's up (no roll).</summary>
@@ -332,7 +330,7 @@ namespace UnityEngine
 	public static class Mathf
 	{
 		public const float PI = (float)Math.PI;
-		internal const float Deg2Rad = PI / 180f, Rad2Deg = 180f / PI;
+		internal const float Deg2Rad = PI / 180f;
 
 		public static float Abs(float f) => Math.Abs(f);
 		public static int Abs(int i) => Math.Abs(i);
