@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -112,5 +113,15 @@ public class StartTests : HostTest
 			Assert.Same(scene.Game.InGameUI, scene.Menus.CurrentMenu);
 			Assert.False(scene.Game.Hero.IsDead);
 		}
+	}
+
+	[Fact]
+	public void AScriptThatHoldsJumpGetsAFirstRunPastTheTutorial()
+	{
+		var script = Path.GetTempFileName();
+		File.WriteAllLines(script, Enumerable.Repeat(new[] { "button Jump 0.4", "wait 0.4", "click 960 360", "wait 0.3" }, 60).SelectMany(l => l));
+		Program.Main(new[] { script });
+		File.Delete(script);
+		Assert.Equal(0, PlayerPrefs.GetInt("TutorialState", -1));
 	}
 }

@@ -46,9 +46,15 @@ public static class Program
 					}
 					break;
 				case "button":
-					Host.ButtonDown(argument);
+					var nameAndTime = argument.Split(' ', 2);
+					var held = nameAndTime.Length > 1 ? float.Parse(nameAndTime[1], CultureInfo.InvariantCulture) : 0f;
+					Host.ButtonDown(nameAndTime[0]);
 					Host.RunFrame();
-					Host.ButtonUp(argument);
+					for (var t = held - Host.FrameLength; t > 0 && !Host.QuitRequested; t -= Host.FrameLength)
+					{
+						Host.RunFrame();
+					}
+					Host.ButtonUp(nameAndTime[0]);
 					Host.RunFrame();
 					break;
 				case "key" when Enum.TryParse<KeyCode>(argument, true, out var key):
