@@ -25,10 +25,7 @@ public static class Program
 				case "":
 					break;
 				case "wait":
-					for (var t = float.Parse(argument, CultureInfo.InvariantCulture); t > 0 && !Host.QuitRequested; t -= Host.FrameLength)
-					{
-						Host.RunFrame();
-					}
+					Wait(float.Parse(argument, CultureInfo.InvariantCulture));
 					break;
 				case "click":
 					var xy = argument.Split(' ');
@@ -50,10 +47,7 @@ public static class Program
 					var held = nameAndTime.Length > 1 ? float.Parse(nameAndTime[1], CultureInfo.InvariantCulture) : 0f;
 					Host.ButtonDown(nameAndTime[0]);
 					Host.RunFrame();
-					for (var t = held - Host.FrameLength; t > 0 && !Host.QuitRequested; t -= Host.FrameLength)
-					{
-						Host.RunFrame();
-					}
+					Wait(held - Host.FrameLength);
 					Host.ButtonUp(nameAndTime[0]);
 					Host.RunFrame();
 					break;
@@ -78,5 +72,16 @@ public static class Program
 		}
 		Host.Quit();
 		return 0;
+	}
+
+	/// <summary>
+	/// Runs frames of 1/30 s until the seconds have passed or the game quits.
+	/// </summary>
+	static void Wait(float seconds)
+	{
+		for (var t = seconds; t > 0 && !Host.QuitRequested; t -= Host.FrameLength)
+		{
+			Host.RunFrame();
+		}
 	}
 }
