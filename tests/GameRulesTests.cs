@@ -39,8 +39,10 @@ public class GameRulesTests : HostTest
 		return hero;
 	}
 
-	[Fact]
-	public void JumpPressedJustBeforeLandingFiresOnLandingOnce()
+	/// <summary>
+	/// The hero standing on a long flat island, its surface at y 1.
+	/// </summary>
+	static Animal HeroOnAnIsland()
 	{
 		var root = new GameObject("Level");
 		root.SetActive(false);
@@ -52,6 +54,13 @@ public class GameRulesTests : HostTest
 		hero.transform.position = new Vector3(0, 1.5f, 0);
 		root.SetActive(true);
 		hero.Paused = false;
+		return hero;
+	}
+
+	[Fact]
+	public void JumpPressedJustBeforeLandingFiresOnLandingOnce()
+	{
+		var hero = HeroOnAnIsland();
 		var input = hero.GetComponent<HeroInputs>();
 
 		Host.Run(0.2f);
@@ -77,6 +86,30 @@ public class GameRulesTests : HostTest
 		Assert.False(input.Jump.IsWaiting);
 		Host.Run(1);
 		Assert.Equal(2, hero.RunStats.GetValue("Jumps"));
+	}
+
+	[Fact]
+	public void AJumpsArcIsForeseenAndItsLandingKeepsTheRunSpeed()
+	{
+		var hero = HeroOnAnIsland();
+		Host.Run(0.6f);
+		var (x, time) = (hero.Position.x, Time.time);
+		Host.ButtonDown("Jump");
+		Host.RunFrame();
+		Host.ButtonUp("Jump");
+		Host.RunFrame();
+		var ahead = hero.Position.x + 1;
+		var estimate = hero.EstimateYAt(ahead);
+		while (hero.Position.x < ahead)
+		{
+			Host.RunFrame();
+		}
+		// Within what frame steps of 1/30 s take from the arc.
+		Assert.InRange(hero.Position.y - estimate, -0.2f, 0.2f);
+
+		Host.Run(1);
+		Assert.True(hero.IsGrounded);
+		Assert.Equal(hero.Speed * (Time.time - time), hero.Position.x - x, 2);
 	}
 
 	[Fact]
@@ -106,7 +139,10 @@ public class GameRulesTests : HostTest
 		unlock.UpgradeLevels = new[] { 5, 4, 2 };
 
 		game.ChangeHeroVariant(unlock);
+		Host.RunFrame();
 
+		// The variant's visuals take the place of those the prefab carried.
+		Assert.Single(game.Hero.GetComponentsInChildren<MeshRenderer>(true));
 		Assert.Equal(6, game.Hero.HPMax);
 		Assert.Equal(6f, game.Hero.Speed);
 		Assert.Equal(3, game.AnimalFeaturesPrefab.HPMax);
@@ -140,6 +176,39 @@ public class GameRulesTests : HostTest
 		Assert.True(hero.Visuals.Thorns != null);
 		Host.Run(2.5f);
 		Assert.True(hero.Visuals.Thorns == null);
+	}
+
+	[Fact]
+	public void RipplesRingAnIslandWhoseOutlineRunsEitherWay()
+	{
+		Add<Water>("Water", null);
+		var island = Add<Island>("Island", null);
+		island.Points = new[] { new Vector2(-5, 1), new Vector2(-5, -2), new Vector2(5, -2), new Vector2(5, 1) };
+		IslandRipples ripples = null;
+
+		Assert.True(System.Threading.Tasks.Task.Run(() => ripples = Add<IslandRipples>("Ripples", island.transform)).Wait(10000));
+		Assert.NotEmpty(ripples.GetComponent<MeshFilter>().mesh.vertices);
+	}
+
+	[Fact]
+	public void BatchingKeepsEachSubmeshWithItsMaterialAndIndicesPastTheShortRange()
+	{
+		var (stone, moss) = (Host.Placeholder<Material>("Stone"), Host.Placeholder<Material>("Moss"));
+		var mesh = new Mesh { vertices = new Vector3[4], uv = new Vector2[4], subMeshCount = 2 };
+		mesh.SetTriangles(new[] { 0, 1, 2 }, 0);
+		mesh.SetTriangles(new[] { 1, 2, 3 }, 1);
+		var rock = Add<MeshFilter>("Rock", null);
+		rock.sharedMesh = mesh;
+		rock.gameObject.AddComponent<MeshRenderer>().sharedMaterials = new[] { stone, moss };
+		var prebuilt = new BatchedModel { Vertices = new Vector3[40000], TexCoords = new Vector2[40000], Batches = new[] { new BatchedModel.Batch(moss, new[] { 39997, 39998, 39999 }) } };
+
+		var batches = new BatchGenerator();
+		batches.AppendModel(prebuilt, Vector3.zero, false);
+		batches.AppendModel(rock.transform, null);
+
+		Assert.Equal(new[] { moss, stone }, batches.Batches.Select(b => b.Material));
+		Assert.Equal(new[] { 39997, 39998, 39999, 40001, 40002, 40003 }, batches.Batches[0].Indices);
+		Assert.Equal(new[] { 40000, 40001, 40002 }, batches.Batches[1].Indices);
 	}
 
 	class CountingMenu : Menu

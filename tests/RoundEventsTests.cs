@@ -90,6 +90,15 @@ public class RoundEventsTests : HostTest
 		RunUntil(() => Hero.IsDead);
 		Assert.True(Hero.IsInWater);
 		Assert.InRange(Hero.HP, 2, 2.2f);
+
+		// The shader's waves keep to the clock the wave heights are read by, also after the water was off.
+		var water = UnityEngine.Object.FindObjectOfType<Water>();
+		water.enabled = false;
+		Host.Run(1);
+		water.enabled = true;
+		Host.RunFrame();
+		var wave = Shader.GetGlobalVector("_WaveConfig");
+		Assert.Equal(Mathf.Sin(wave.w * wave.x + HeroX * wave.y) * wave.z, Water.GetWaveHeightAtStatic(HeroX), 4);
 	}
 
 	[Fact]

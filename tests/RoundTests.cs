@@ -210,6 +210,21 @@ public class RoundTests : HostTest
 	}
 
 	[Fact]
+	public void EachFingerIsReadWhereItTouches()
+	{
+		StartRound();
+		Host.TouchDown(0, 320, 360);
+		Host.TouchDown(1, 320, 360);
+		Host.RunFrame();
+		Host.TouchUp(0, 320, 360);
+		Host.RunFrame();
+		// The first finger comes back on the right half while the second still holds on the left.
+		Host.TouchDown(0, 960, 360);
+		Host.RunFrame();
+		Assert.Equal(1, Stat("Dashes"));
+	}
+
+	[Fact]
 	public void FruitFillsTheBoostUpToItsMaxEveryTenthCountsTwiceAndTheHudShowsIt()
 	{
 		StartRound();
@@ -250,6 +265,7 @@ public class RoundTests : HostTest
 		Assert.Equal(2, Stat("BramblesHit"));
 		Hero.HP = 0.45f;
 		Until(() => Hero.IsDead);
+		Assert.True(Hero.Velocity.x < 0);
 		Assert.True(HeroX < 36);
 		Assert.Equal(3, Stat("BramblesHit"));
 	}

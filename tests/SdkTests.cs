@@ -211,6 +211,9 @@ public class SdkTests : HostTest
 		var signature = Crypto.ComputeHashString(ordered, "salt");
 		Assert.True(Crypto.IsDictionarySignatureValid(reversed, signature, "salt"));
 		Assert.False(Crypto.IsDictionarySignatureValid(reversed, signature, "pepper"));
+		// Moving the boundary between a key and its value gives other data, so the signature does not hold.
+		var moved = new Dictionary<string, string> { { "a1", "" }, { "b", "2" } };
+		Assert.False(Crypto.IsDictionarySignatureValid(moved, signature, "salt"));
 	}
 
 	[Fact]

@@ -180,6 +180,7 @@ public class ServicesTests : HostTest
 		Click("LoginButtonGameCenter");
 		Host.Run(Gaming.FakeDelay + 0.5f);
 		Assert.Equal(end.GameScore, PlayerPrefs.GetInt("DORDETEC.Gaming.Fake.Leaderboard.Main.Score"));
+		Assert.Single(Host.Drawn, d => d.Texture == "FacebookIcon");
 		Click("FacebookIcon");
 		Click("TwitterIcon");
 		Click("trophies");

@@ -233,9 +233,8 @@ public class Actor : MonoBehaviour
 
 		// Move the actor as far as he can go along this runner.
 		position = position + movement * amount;
-		// Time is charged by the horizontal speed alone, so zero velocity.x gives an infinite or
-		// NaN result.
-		timeLeft -= amount / Mathf.Abs(velocity.x);
+		// The free fraction of the movement uses the same fraction of the time.
+		timeLeft -= amount * timeLeft;
 
 		if (amount <= float.Epsilon && hitWater == null && hitIsland == null)
 		{

@@ -202,7 +202,7 @@ public class Animal : Actor {
 	/// </summary>
 	public void SetFeatures(AnimalFeatures featuresPrefab, bool clone) {
 		if (Features != null) {
-			Destroy (Features);
+			Destroy (Features.gameObject);
 			Features = null;
 		}
 
@@ -216,7 +216,7 @@ public class Animal : Actor {
 	}
 	public void SetVisuals(AnimalVisuals visualsPrefab, bool clone) {
 		if (Visuals != null) {
-			Destroy (Visuals);
+			Destroy (Visuals.gameObject);
 			Visuals = null;
 		}
 
@@ -467,7 +467,7 @@ public class Animal : Actor {
 
 			// Adds a full turn so the tilt easing sees a large gap and plays a spin toward the
 			// target angle.
-			currentTilt = (currentTilt % Mathf.PI) * 2 + 2 * Mathf.PI;
+			currentTilt = currentTilt % (Mathf.PI * 2) + 2 * Mathf.PI;
 
 			Vector3 newPos = transform.position;
 			newPos.y = Water.WaterHeight + 0.001f;
@@ -539,9 +539,9 @@ public class Animal : Actor {
 	public float EstimateYAt(float x) {
 		float dx = x - Position.x;
 		float time = dx / Velocity.x;
-		// Subtracts the force term, so the sign differs from the velocity integration in
-		// UpdatePhysics; Velocity.x of zero divides by zero.
-		return Position.y + Velocity.y * time - GetVerticalForce () * time * time / 2;
+		// Adds the force term as the velocity integration in UpdatePhysics does; Velocity.x of
+		// zero divides by zero.
+		return Position.y + Velocity.y * time + GetVerticalForce () * time * time / 2;
 	}
 
 	protected override void UpdatePhysics(float dt) {
@@ -764,10 +764,11 @@ public class Animal : Actor {
 	public void StartObstacleDeath() {
 		if (IsDead)
 			return;
+		var incomingX = Velocity.x;
 		StartCrashDeath();
 
 		// Overrides the crash knock-back with half the incoming horizontal speed reversed.
-		Velocity = new Vector2 (-Velocity.x * 0.5f, Velocity.y);
+		Velocity = new Vector2 (-incomingX * 0.5f, Velocity.y);
 	}
 	public void StartCrashDeath() {
 		if (IsDead)

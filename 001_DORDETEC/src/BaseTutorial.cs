@@ -105,7 +105,7 @@ public abstract class BaseTutorial : MonoBehaviour {
             // A negative quoteScale axis flips the bubble texture coordinates on that axis.
             var flip = Rect.MinMaxRect(quoteScale.x > 0 ? 0 : 1, quoteScale.y > 0 ? 0 : 1, quoteScale.x > 0 ? 1 : 0, quoteScale.y > 0 ? 1 : 0);
 
-            using (var quoteGroup = new UIUtility.Group(RectEx.ScaleAroundPivot(UnityHelper.ToRect(pos - chef.QuotePivot * scale, UnityHelper.Size(chef.QuoteTexture) * scale), quoteScale, pos))) {
+            using (var quoteGroup = new UIUtility.Group(RectEx.ScaleAroundPivot(UnityHelper.ToRect(pos - chef.QuotePivot * scale, (chef.QuoteTexture != null ? UnityHelper.Size(chef.QuoteTexture) : Vector2.zero) * scale), quoteScale, pos))) {
                 // The bubble scales in from 0 and rotates from -50 degrees over 0.4 s of shake
                 // time.
                 using (new UIUtility.GUIScale(pos, Easing.PowerOut(0, 1, 4, Mathf.Clamp01(shakeTime/0.4f)))) {

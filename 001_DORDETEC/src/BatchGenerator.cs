@@ -63,15 +63,17 @@ public class BatchGenerator
                                                         transform.MultiplyVector(Vector3.up)),
                                           transform.MultiplyVector(Vector3.forward)) < 0.0f;
 
-            for (int i = 0; i < sharedMesh.subMeshCount; i++)
+            var materials = renderer.sharedMaterials;
+            for (int i = 0; i < sharedMesh.subMeshCount && i < materials.Length; i++)
             {
-                var batch = GetBatch(renderer.materials[i]);
-                for (int j = 0; j < sharedMesh.triangles.Length; j++)
+                var batch = GetBatch(materials[i]);
+                var triangles = sharedMesh.GetIndices(i);
+                for (int j = 0; j < triangles.Length; j++)
                 {
-                    var index = flipWinding ? sharedMesh.triangles.Length-j-1 : j;
+                    var index = flipWinding ? triangles.Length-j-1 : j;
                     // Vertices.Count is still the start offset for this mesh because its vertices
                     // are appended only after its indices.
-                    batch.Indices.Add((short)(sharedMesh.triangles[index] + Vertices.Count));
+                    batch.Indices.Add(triangles[index] + Vertices.Count);
                 }
             }
 
@@ -100,7 +102,7 @@ public class BatchGenerator
             for (int j = 0; j < batch.Indices.Length; j++ )
             {
                 var index = mirror ? batch.Indices.Length-j-1 : j;
-                batch2.Indices.Add((int)(short)(batch.Indices[index] + Vertices.Count));
+                batch2.Indices.Add(batch.Indices[index] + Vertices.Count);
             }
         }
         for (int i = 0; i < model.Vertices.Length; i++)

@@ -64,6 +64,11 @@ public class BlobShadow : MonoBehaviour
 		filter.mesh = mesh;
 	}
 
+	public void OnDestroy()
+	{
+		Destroy(filter.mesh);
+	}
+
 	Vector3 oldPos;
 
     private List<Vector2> _hits = new List<Vector2>();

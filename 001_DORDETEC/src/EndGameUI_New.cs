@@ -215,7 +215,6 @@ public class EndGameUI_New : ContentMenu
         var iconDelay = baseTime + 0.6f;
         float scoreTOff = this.ContentInDelay + 0.2f;
         
-        for (int i = 0; i < 2; i++)
         {
             float lerp = GetInActivationLerp(0.3f, iconDelay);
 

@@ -81,7 +81,10 @@ public class Hive : MonoBehaviour
         hitTime = null; 
         // Restores full opacity after an earlier fade.
         HiveTopHalfRenderer.renderer.material.color = Color.white;
-        Animator.Play("Idle");
+        if (Animator != null)
+        {
+            Animator.Play("Idle");
+        }
 
         // A swarm is only spawned if the hive lost its bees in an earlier use.
         if (Bees == null)

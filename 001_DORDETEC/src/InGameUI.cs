@@ -72,14 +72,14 @@ public class InGameUI : ContentMenu
         {
             Game.BeginRound();
             StartCoroutine("StartShowingAd");
+
+            // The boost display state is cleared so that a gain from the last round does not play
+            // its pop or bubble again; returning from the pause menu keeps it.
+            boostSmoothed = 0;
+            previousBoost = 0;
+            boostGainTime = 0;
         }
         Water.SetGradient(false);
-
-        // The boost display state is cleared so that a gain from the last round does not play its
-        // pop or bubble again.
-        boostSmoothed = 0;
-        previousBoost = 0;
-        boostGainTime = 0;
 
         base.Activate();
     }

@@ -20,9 +20,12 @@ using UnityEngine;
 			if (id == LMouseInput)
 				return Input.mousePosition;
 
-			// A finger id is passed where GetTouch expects an index, so this only matches when the
-			// two coincide.
-			return Input.GetTouch(id).position;
+			for (var i = 0; i < Input.touchCount; i++) {
+				var touch = Input.touches[i];
+				if (touch.fingerId == id)
+					return touch.position;
+			}
+			throw new System.Exception("Input id was not valid");
 		}
 		
 		public static void CheckTap(System.Action<int> with)

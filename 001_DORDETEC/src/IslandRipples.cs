@@ -89,7 +89,7 @@ public class IslandRipples : MonoBehaviour {
 		// Rotates the list until the first crossing is not left of the last, so consecutive pairs
 		// span one submerged part.
 		while (penetrations.Count > 0 && penetrations[0].x < penetrations[penetrations.Count - 1].x) {
-			penetrations.Insert(penetrations.Count - 1, penetrations[0]);
+			penetrations.Add(penetrations[0]);
 			penetrations.RemoveAt(0);
 		}
 		
@@ -120,7 +120,7 @@ public class IslandRipples : MonoBehaviour {
 					var v2 = new Vector3(c2.x, 0, c2.y);
 					var v4 = new Vector3(c2.x < 0 ? p2.x : p1.x, 0, c2.y < 0 ? -0.5f : 0.5f);
 					
-					float _distance = Vector2.Distance(v3 + v1 * 0.25f, v4 + v2 * 0.25f);
+					float _distance = Vector3.Distance(v3 + v1 * 0.25f, v4 + v2 * 0.25f);
 					// About one segment per 2 units of edge length, at least one.
 					int _steps = (int)_distance / 2 + 1;
 					for (int k = 0; k < _steps; k++) {

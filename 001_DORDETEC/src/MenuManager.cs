@@ -31,6 +31,7 @@ public class MenuManager : MonoBehaviour
 	public NavigationDirection LastNavigationDirection = NavigationDirection.Forward;
 	public List<Menu> OverlayMenus = new List<Menu>();
 	private List<BackgroundInstance> backgrounds = new List<BackgroundInstance>();
+	private float backgroundFadeTime;
 
 	public Menu CurrentMenu
 	{
@@ -54,6 +55,7 @@ public class MenuManager : MonoBehaviour
 
 	void Start()
 	{
+		backgroundFadeTime = Time.realtimeSinceStartup;
 		if (StartingMenu != null)
 		{
 			GotoMenu(StartingMenu);
@@ -75,8 +77,15 @@ public class MenuManager : MonoBehaviour
 
 	void OnGUI()
 	{
-		// Assumes a current menu exists.
-		Image backgroundImage = CurrentMenu.Background;
+		Image backgroundImage = CurrentMenu != null ? CurrentMenu.Background : null;
+		// Backgrounds fade once a frame, on Repaint, by real time, so they go on while the game is
+		// paused.
+		var fadeStep = 0f;
+		if (Event.current.type == EventType.Repaint)
+		{
+			fadeStep = (Time.realtimeSinceStartup - backgroundFadeTime) * 5.0f;
+			backgroundFadeTime = Time.realtimeSinceStartup;
+		}
 		for (int n = 0; n < backgrounds.Count; n++)
 		{
 			var bgInstance = backgrounds[n];
@@ -84,7 +93,7 @@ public class MenuManager : MonoBehaviour
 			bool match = bgInstance.Background == backgroundImage;
 			// Each background fades toward 1 if it belongs to the current menu and toward 0
 			// otherwise, at 5 per second (about 0.2 s).
-			bgInstance.Opacity = Easing.ConstantRate(bgInstance.Opacity, match ? 1 : 0, Time.deltaTime * 5.0f);
+			bgInstance.Opacity = Easing.ConstantRate(bgInstance.Opacity, match ? 1 : 0, fadeStep);
 			if (match)
 			{
 				backgroundImage = null;

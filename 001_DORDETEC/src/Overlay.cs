@@ -160,7 +160,7 @@ public class Overlay : Menu
             {
                 Rect btnRect = new Rect(5, 5, 64, 64);
                 // Draw two states rotated on top of each other
-                float btnState = Easing.PowerInOut(0, 1, 3, inGameLerp);
+                float btnState = Easing.PowerInOut(0, 1, 3, btnRotation);
                 // The button is drawn with no icon so the two icons below can be layered and
                 // rotated independently.
                 if (UIResources.DrawButton(btnRect, null, 0, true))

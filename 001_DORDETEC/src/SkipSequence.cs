@@ -36,9 +36,9 @@ public class SkipSequence : Sequence
         {
             float gapEnd = res.Island.LeftX - Margin;
 
-            // The count is capped by the floored gapEnd value as well as by MaxSpawns. An example
+            // The count is capped by the floored gap width as well as by MaxSpawns. An example
             // with u = 1/(n+1) spaces n items strictly inside the gap.
-            int maxSpawns = Mathf.Clamp(Mathf.FloorToInt(gapEnd), 0, MaxSpawns);
+            int maxSpawns = Mathf.Clamp(Mathf.FloorToInt(gapEnd - skipStart), 0, MaxSpawns);
 
             for (int i = 0; i < maxSpawns; ++i)
             {

@@ -157,6 +157,9 @@ public class StatCounter : MonoBehaviour {
 				stat.Increment( s.Value );
 			}
 		}
+		if( SerializationEnabled ) {
+			DelayedSave();
+		}
 	}
 
 	public void BestFromCounter(StatCounter other) {
@@ -166,6 +169,9 @@ public class StatCounter : MonoBehaviour {
 			if( statsByName.TryGetValue(s.Identifier, out stat ) && s.Value > stat.Value ) {
 				stat.Change( s.Value );
 			}
+		}
+		if( SerializationEnabled ) {
+			DelayedSave();
 		}
 	}
 

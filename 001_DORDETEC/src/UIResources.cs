@@ -60,8 +60,8 @@ public class UIResources : MonoBehaviour
 					if (icon != null)
 					{
 						// Padding is given in icon pixels, so it is scaled by the same factor the
-						// frame was scaled from the icon size.
-						float scale = Mathf.Min(iconGroup.width / icon.width, iconGroup.height / icon.height);
+						// frame was scaled from the icon-plus-padding size.
+						float scale = Mathf.Min(iconGroup.width / groupSize.x, iconGroup.height / groupSize.y);
 						
 						GUI.DrawTexture(
 							iconGroup.Inset(iconPadding * scale),

@@ -241,7 +241,7 @@ public class UnlockThemesMenu : ContentMenu
 		var r = WithAnimation(themeLabelRect, ContentAnimation, 0f);
 		while (r.IsVisible)
 		{
-			if (ThemeLabelStyle != null)
+			if (ThemeLabelStyle != null && current != null)
 			{
 				ThemeLabelStyle.Draw(themeLabelRect, current.Name);
 			}

@@ -168,7 +168,8 @@ public class Water : MonoBehaviour {
             }
         }
 
-        // Passes the wave parameters and engine time so the shader can animate the waves.
-        Shader.SetGlobalVector("_WaveConfig", new Vector4(Config.WaveSpeed, Config.WaveFrequency, Config.WaveHeight, Time.time));
+        // Passes the wave parameters and the wave clock so the shader animates the waves the
+        // wave heights read.
+        Shader.SetGlobalVector("_WaveConfig", new Vector4(Config.WaveSpeed, Config.WaveFrequency, Config.WaveHeight, time));
     }
 }

@@ -45,13 +45,14 @@ namespace DORDETEC
 				memStream.Write(HeaderBytes, 0, HeaderBytes.Length);
 				for (int i = 0; i < tempDictionary.Count; i++)
 				{
-					// Separator comes only between pairs, and key and value are written with
-					// nothing between them, so {"ab":"c"} and {"a":"bc"} give the same bytes.
+					// Separator comes between pairs and between each key and its value, so
+					// {"ab":"c"} and {"a":"bc"} give different bytes.
 					if (i > 0)
 						memStream.Write(SeparatorBytes, 0, SeparatorBytes.Length);
 					var curPair = tempDictionary[i];
 					var keyBytes = Encoding.UTF8.GetBytes(curPair.Key);
 					memStream.Write(keyBytes, 0, keyBytes.Length);
+					memStream.Write(SeparatorBytes, 0, SeparatorBytes.Length);
 					var valueBytes = Encoding.UTF8.GetBytes(curPair.Value);
 					memStream.Write(valueBytes, 0, valueBytes.Length);
 				}

@@ -16,6 +16,7 @@ public class GUIShim : MonoBehaviour {
 		public virtual void Render () {
 			var oldDepth = GUI.depth;
 			try {
+				GUI.depth = (int)Depth;
 				this.OnRender();
 			} finally {
 				GUI.depth = oldDepth;

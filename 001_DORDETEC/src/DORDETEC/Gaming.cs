@@ -303,7 +303,7 @@ namespace DORDETEC
                         { "achievementType", config.TargetValue <= 1 ? (int)AchievementTypes.Standard : (int)AchievementTypes.Incremental },
                         { "name", platformId },
                         { "description", "This is the fake description for achievement " + platformId + "." },
-                        { "state", currentValue < config.TargetValue ? (int)AchievementStates.Revealed : (int)AchievementStates.Unlocked },
+                        { "state", currentValue < Mathf.Max(config.TargetValue, 1) ? (int)AchievementStates.Revealed : (int)AchievementStates.Unlocked },
                         { "currentValue", Mathf.Clamp(currentValue, 0, Mathf.Max(config.TargetValue, 1)) },
                         { "targetValue", Mathf.Max(config.TargetValue, 1) },
                     });
