@@ -5,7 +5,7 @@ public class Button : UIControl {
 
     public override Vector2 GetDesiredSize() {
         // With no sprite, the size is zero.
-        return Normal != null ? (Vector2)Normal.DesiredSize : Vector2.zero;
+        return Normal != null ? Normal.DesiredSize : Vector2.zero;
     }
 
     public override void Draw(Rect btnRect) {

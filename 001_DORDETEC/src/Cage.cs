@@ -33,7 +33,7 @@ public class Cage : MonoBehaviour
         }
 
         // Any earlier visuals are destroyed first so a reused cage holds only one caged animal.
-        AnimalVisuals = (AnimalVisuals)Instantiate(AnimalVisualsPrefabs[UnityEngine.Random.Range(0, AnimalVisualsPrefabs.Length)]);
+        AnimalVisuals = Instantiate(AnimalVisualsPrefabs[UnityEngine.Random.Range(0, AnimalVisualsPrefabs.Length)]);
         AnimalVisuals.transform.parent = AnimalVisualsParent;
         AnimalVisuals.transform.localPosition = Vector3.zero;
         AnimalVisuals.transform.localRotation = Quaternion.identity;

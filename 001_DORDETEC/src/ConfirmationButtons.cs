@@ -16,7 +16,7 @@ public class ConfirmationButtons : ContentMenu, IDialog
     {
         // Clones this prefab so every call gets its own panel and handler list; the prefab itself
         // is never pushed onto the menu stack.
-        ConfirmationButtons panel = (ConfirmationButtons)Instantiate(this);
+        ConfirmationButtons panel = Instantiate(this);
         panel.transform.parent = menus.transform;
         panel.gameObject.SetActive(true);
 

@@ -43,7 +43,7 @@ public class DecorateQuad : MonoBehaviour
             // Skips the spawn when the roll is left unmatched, such as with no decorations or all
             // weights zero.
             if (dec == null) continue;
-            var newDec = (Transform)Instantiate(dec.Model);
+            var newDec = Instantiate(dec.Model);
             // Uniform point inside the box collider, in local space and then converted to world
             // space.
             newDec.position = transform.TransformPoint(spawnInside.center + Vector3.Scale(spawnInside.size, new Vector3(UnityEngine.Random.value - 0.5f, UnityEngine.Random.value - 0.5f, UnityEngine.Random.value - 0.5f)));

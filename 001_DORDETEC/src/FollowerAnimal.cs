@@ -45,7 +45,7 @@ public class FollowerAnimal : MonoBehaviour
             Destroy(AnimalVisuals.gameObject);
             this.AnimalVisuals = null;
         }
-        this.AnimalVisuals = (AnimalVisuals)Instantiate(prefab);
+        this.AnimalVisuals = Instantiate(prefab);
         this.AnimalVisuals.transform.parent = this.transform;
         this.AnimalVisuals.transform.localPosition = new Vector3(0, 0.5f, 0);
         this.AnimalVisuals.transform.localRotation = Quaternion.identity;

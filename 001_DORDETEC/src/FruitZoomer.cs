@@ -72,7 +72,7 @@ public class FruitZoomer : UIControl
 			// after the loop.
 			while (n >= lineRenderers.Count)
 			{
-				var lr = (LineRenderer)Instantiate(LineRendererPrefab);
+				var lr = Instantiate(LineRendererPrefab);
 				lr.transform.parent = transform;
 				lr.SetVertexCount(10);
 				lineRenderers.Add(lr);

@@ -263,7 +263,7 @@ public class GameManager : MonoBehaviour
 
 	private AnimalFeatures CreateAnimalFeatures(AnimalArchetype archetype, int[] upgradeLevels)
 	{
-		AnimalFeatures animal = Instantiate(AnimalFeaturesPrefab) as AnimalFeatures;
+		AnimalFeatures animal = Instantiate(AnimalFeaturesPrefab);
 		if (archetype != null)
 		{
 			animal.Archetype = archetype;

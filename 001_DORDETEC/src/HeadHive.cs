@@ -13,6 +13,6 @@ public class HeadHive : HeadObject
     override protected HeadObject AttachNew(Animal animal)
     {
         // Stores the new copy on the visuals so later hits find it.
-        return animal.Visuals.HeadHive = (HeadHive)Instantiate(this);
+        return animal.Visuals.HeadHive = Instantiate(this);
     }
 }

@@ -512,7 +512,7 @@ public class IslandBuilder : MonoBehaviour
             }
         }
 
-        var island = ((Component)Instantiate(EmptyIslandPefab)).GetComponent<Island>();
+        var island = Instantiate(EmptyIslandPefab).GetComponent<Island>();
         island.Points = points;
         island.NotifyChanged(Island.ChangedFlags.All);
         island.Pathing = pathing;
@@ -529,7 +529,7 @@ public class IslandBuilder : MonoBehaviour
         {
             var extraInst = Extras[i];
 
-            var go = ((Component)Instantiate(extraInst.Prefab)).GetComponent<Transform>();
+            var go = Instantiate(extraInst.Prefab).GetComponent<Transform>();
             go.transform.parent = island.transform;
             go.transform.localPosition = extraInst.Position;
         }

@@ -275,8 +275,8 @@ public class StripRenderer
 			float gradientSubdiv1 = (float)j / (float)(subdivZ - 1);
 			float depth0 = DepthAtSubdivZ(Mathf.Lerp(start, end, gradientSubdiv0));
 			float depth1 = DepthAtSubdivZ(Mathf.Lerp(start, end, gradientSubdiv1));
-			int subdivX0 = Mathf.RoundToInt(Mathf.Lerp((float)subdivXStart, (float)(subdivXEnd), gradientSubdiv0));
-			int subdivX1 = Mathf.RoundToInt(Mathf.Lerp((float)subdivXStart, (float)(subdivXEnd), gradientSubdiv1));
+			int subdivX0 = Mathf.RoundToInt(Mathf.Lerp(subdivXStart, subdivXEnd, gradientSubdiv0));
+			int subdivX1 = Mathf.RoundToInt(Mathf.Lerp(subdivXStart, subdivXEnd, gradientSubdiv1));
 
 			// Only the current row (line 1) is emitted here. The previous row was already emitted
 			// on the last pass of j, which keeps the rows contiguous in vlist.

@@ -9,7 +9,7 @@ public class ThemeProp : MonoBehaviour {
 			CurrentProp = null;
 		}
 		if( prefab != null ) {
-			CurrentProp = Instantiate(prefab) as Transform;
+			CurrentProp = Instantiate(prefab);
 			CurrentProp.transform.parent = transform;
 			CurrentProp.transform.localPosition = Vector3.zero;
 		}

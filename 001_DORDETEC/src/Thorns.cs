@@ -13,6 +13,6 @@ public class Thorns : HeadObject
     override protected HeadObject AttachNew(Animal animal)
     {
         // Stores the new copy on the visuals so later hits extend it.
-        return animal.Visuals.Thorns = (Thorns)Instantiate(this);
+        return animal.Visuals.Thorns = Instantiate(this);
     }
 }

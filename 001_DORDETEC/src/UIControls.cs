@@ -6,7 +6,7 @@ public class FillImage : UIControl {
     public override Vector2 GetDesiredSize() {
         // The size comes from the first sprite that is set, in the order Back, Front, Ready.
         var t = Back ?? Front ?? Ready;
-        return t != null ? (Vector2)t.DesiredSize : Vector2.zero;
+        return t != null ? t.DesiredSize : Vector2.zero;
     }
 
     public override void Draw(Rect btnRect) {

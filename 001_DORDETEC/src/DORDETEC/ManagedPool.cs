@@ -75,7 +75,7 @@ public class ManagedPool : Singleton<ManagedPool>, ISerializationCallbackReceive
 	/// Release can route the object back.
 	/// </summary>
 	private GameObject CreateFromPrefab(GameObject prefab) {
-		GameObject instance = (GameObject)Object.Instantiate(prefab);
+		GameObject instance = Object.Instantiate(prefab);
 		ManagedPoolSpawn poolSpawn = instance.GetComponent<ManagedPoolSpawn>();
 
 		if (poolSpawn == null) {
