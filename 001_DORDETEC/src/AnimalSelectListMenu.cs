@@ -47,11 +47,10 @@ public class AnimalSelectListMenu : ContentMenu
 
 	protected override void Awake()
 	{
-		var temp = new PanAnimation(new Vector2(0, CardSize.y), new Vector2(0, 0))
-		{
-			EasingFunction = (value) => Easing.BackEase(0f, 1f, 0.2f, value * value)
-		};
-		cardInAnimation = temp
+		cardInAnimation = new PanAnimation(new Vector2(0, CardSize.y), new Vector2(0, 0))
+			{
+				EasingFunction = (value) => Easing.BackEase(0f, 1f, 0.2f, value * value)
+			}
 			+ new ScaleAroundPivotAnimation(new Vector2(0.5f, 1f), new Vector2(1, 1), new Vector2(0.5f, 1))
 			{
 				EasingFunction = (value) => Easing.PowerOut(0f, 1f, 2f, value)
@@ -60,11 +59,10 @@ public class AnimalSelectListMenu : ContentMenu
 		cardInAnimation.SetChildDurations(0.5f, 0.3f);
 		cardInAnimation.Delay = 0.1f;
 
-		var temp2 = new PanAnimation(new Vector2(0, 0), new Vector2(0, CardSize.y / 2))
-		{
-			EasingFunction = (value) => Easing.PowerIn(0f, 1f, 3f, value)
-		};
-		cardOutAnimation = temp2
+		cardOutAnimation = new PanAnimation(new Vector2(0, 0), new Vector2(0, CardSize.y / 2))
+			{
+				EasingFunction = (value) => Easing.PowerIn(0f, 1f, 3f, value)
+			}
 			+ new ScaleAroundPivotAnimation(new Vector2(1f, 1f), new Vector2(1.5f, 1.5f), new Vector2(0.5f, 0.5f))
 			{
 				EasingFunction = (value) => Easing.PowerOut(0f, 1f, 2f, value),

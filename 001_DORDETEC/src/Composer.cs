@@ -106,7 +106,6 @@ public class Composer : MonoBehaviour
 		{
 			if (ThemeManager == null)
 				ThemeManager = FindObjectOfType<ThemeManager>();
-			ThemeConfig theme = ThemeManager != null ? ThemeManager.CurrentTheme : null;
 
 			IslandBuilder.Result newIsland = CurrentTutorial.Generate(X, Y);
 			ThemeIsland(newIsland);

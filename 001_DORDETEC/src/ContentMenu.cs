@@ -139,7 +139,6 @@ public class ContentMenu : Menu
         // drawn.
         if (contentSwingIn == null) LoadAnimations();
 
-        var centre = Vector2.Scale(new Vector2(0.5f, 0.5f), ScreenExt.Size);
         // Set each frame so the swing follows screen size changes and Origin overrides.
         if (swingInAnimation != null) swingInAnimation.Origin = Origin;
         if (swingBackInAnimation != null) swingBackInAnimation.Origin = Vector2.Scale(new Vector2(0.1f, -0.1f), ScreenExt.Size);

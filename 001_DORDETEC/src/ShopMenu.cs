@@ -52,8 +52,7 @@ public class ShopMenu : ContentMenu
 		for (int i = 0; i < Store.AvailablePurchases.Length; i++)
 		{
 			var purchasable = Store.AvailablePurchases[i];
-			int index = -1;
-			index = StoreItems.Length - 1;
+			int index = StoreItems.Length - 1;
 			for (; index >= 0; --index)
 			{
 				if (StoreItems[index] == purchasable)
