@@ -875,20 +875,20 @@ public class Animal : Actor {
 			SoundSourcePool.Instance.Play (BoostReadySound, Vector3.zero, 1, 1 + ((int)Boost - 1) * RunningInterpolationDuration);
 		}
 
-		int oFMultiplier = 1;
+		int onFruitMultiplier = 1;
 
 		if (FruitBonusPeriod > 0) {
 			fruitBonusCounter += 1;
 			if (fruitBonusCounter >= FruitBonusPeriod) {
 				// Every FruitBonusPeriod-th fruit raises OnFruit twice; zero turns the bonus off.
-				oFMultiplier =  oFMultiplier + 1;
+				onFruitMultiplier =  onFruitMultiplier + 1;
 				fruitBonusCounter = 0;
 			}
 
 		}
 
 
-		for (int i = 0; i < oFMultiplier; i++) {
+		for (int i = 0; i < onFruitMultiplier; i++) {
 			if (OnFruit != null) {
 				OnFruit (this, fruit);
 			}
