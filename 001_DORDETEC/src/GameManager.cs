@@ -92,14 +92,14 @@ public class GameManager : MonoBehaviour
 	}
 	public void SetStartHero(UnlockAnimal animal)
 	{
-		PlayerPrefs.SetString("CurrentAnimal", animal.Identifier);
+		PlayerPrefs.SetString(UnlocksManager.CurrentAnimalPrefsKey, animal.Identifier);
 		PlayerPrefs.Save();
 	}
 	public UnlockAnimal GetSelectedStartAnimal()
 	{
-		if (PlayerPrefs.HasKey("CurrentAnimal"))
+		if (PlayerPrefs.HasKey(UnlocksManager.CurrentAnimalPrefsKey))
 		{
-			string currentAnimal = PlayerPrefs.GetString("CurrentAnimal");
+			string currentAnimal = PlayerPrefs.GetString(UnlocksManager.CurrentAnimalPrefsKey);
 			for (int ii = 0; ii < UnlocksManager.Animals.Length; ii++)
 			{
 				UnlockAnimal unlockables = UnlocksManager.Animals[ii];

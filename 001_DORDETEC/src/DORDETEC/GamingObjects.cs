@@ -64,7 +64,7 @@ public struct LeaderboardVariant {
 	/// 2 + 3 = 5; the modulo keeps larger sums inside the six standings slots.
 	/// </summary>
 	public int Index {
-		get { return ((int)this.TimeScope + ((int)this.PlayerScope*3))%6; }
+		get { return ((int)this.TimeScope + ((int)this.PlayerScope*3))%CombinationCount; }
 	}
 
 	/// <summary>
